@@ -40,9 +40,8 @@ namespace LyncPlugin.Sip
 
             public int GetHashCode(string obj)
             {
-                // The hash ignores case but not escaping, so keys that differ only in escaping can
-                // land in different buckets even though Equals treats them as equal.
-                return obj.ToLower().GetHashCode();
+                // The hash ignores case and escaping, as Equals does, so equal keys share a bucket.
+                return Uri.UnescapeDataString(obj).ToLowerInvariant().GetHashCode();
             }
         }
 
