@@ -2,6 +2,7 @@
 // can't run here. It keeps the client's state in memory, with the members that LyncPlugin calls.
 using System;
 using System.Threading;
+using Microsoft.Lync.Model.Conversation;
 
 namespace Microsoft.Lync.Model
 {
@@ -98,6 +99,7 @@ namespace Microsoft.Lync.Model
         private LyncClient(string contactsFile)
         {
             ContactManager = new ContactManager(this);
+            ConversationManager = new ConversationManager(this);
             Self = new Self(this, new Contact(this, "sip:self@lync.invalid"));
             SignInConfiguration = new SignInConfiguration { SignedInFromIntranet = true };
             if (!string.IsNullOrEmpty(contactsFile))
@@ -109,6 +111,7 @@ namespace Microsoft.Lync.Model
 
         public ClientState State { get; private set; }
         public ContactManager ContactManager { get; private set; }
+        public ConversationManager ConversationManager { get; private set; }
         public Self Self { get; private set; }
         public SignInConfiguration SignInConfiguration { get; private set; }
 
