@@ -9,8 +9,8 @@ using Xunit;
 namespace LyncPlugin.Tests
 {
     /// <summary>
-    /// Starts the Lync client stand-in afresh for each test with the contacts below, and connects a
-    /// LyncInstance to it as the wrapper does.
+    /// Starts the Lync client stand-in afresh for each test with the contacts below (or the test's
+    /// own), and connects a LyncInstance to it.
     /// </summary>
     public abstract class LyncClientFixture : IDisposable
     {
@@ -26,11 +26,11 @@ namespace LyncPlugin.Tests
         private readonly string folder;
         protected readonly LyncInstance Instance;
 
-        protected LyncClientFixture()
+        protected LyncClientFixture(string contacts = Contacts)
         {
             folder = Path.Combine(Path.GetTempPath(), "lync-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "contacts.txt"), Contacts);
+            File.WriteAllText(Path.Combine(folder, "contacts.txt"), contacts);
             File.WriteAllBytes(Path.Combine(folder, "alice.png"), Photo);
             LyncClient.Exit();
             Environment.SetEnvironmentVariable("LYNC_CONTACTS", Path.Combine(folder, "contacts.txt"));
