@@ -12,7 +12,7 @@ namespace CrtImplementationDetails
     }
 
     /// <summary>Holds the failure message of the start-up stage that runs (a 4-byte StringRoot).</summary>
-    internal struct LanguageSupport { private int message; }
+    internal unsafe struct LanguageSupport { private fixed byte message[4]; }
 
     /// <summary>This module's type, for its module handle.</summary>
     internal sealed class ThisModule { }

@@ -72,36 +72,36 @@ namespace std
 namespace msclr
 {
     // auto_gcroot: a 4-byte GCHandle value; the Reset methods beside them dispose what they drop.
-    internal struct CallModuleHolder { private int handle; }
-    internal struct CallStartHolder { private int handle; }
-    internal struct ContactAddHolder { private int handle; }
-    internal struct ContactDeleteHolder { private int handle; }
-    internal struct ContactListResetHolder { private int handle; }
-    internal struct ContactUpdateHolder { private int handle; }
-    internal struct ContactsModuleHolder { private int handle; }
-    internal struct FatalErrorHolder { private int handle; }
-    internal struct ListenerRefHolder { private int handle; }
-    internal struct LogHolder { private int handle; }
-    internal struct LyncInstanceHolder { private int handle; }
-    internal struct PresenceModuleHolder { private int handle; }
-    internal struct RegistrationChangeHolder { private int handle; }
+    internal unsafe struct CallModuleHolder { private fixed byte handle[4]; }
+    internal unsafe struct CallStartHolder { private fixed byte handle[4]; }
+    internal unsafe struct ContactAddHolder { private fixed byte handle[4]; }
+    internal unsafe struct ContactDeleteHolder { private fixed byte handle[4]; }
+    internal unsafe struct ContactListResetHolder { private fixed byte handle[4]; }
+    internal unsafe struct ContactUpdateHolder { private fixed byte handle[4]; }
+    internal unsafe struct ContactsModuleHolder { private fixed byte handle[4]; }
+    internal unsafe struct FatalErrorHolder { private fixed byte handle[4]; }
+    internal unsafe struct ListenerRefHolder { private fixed byte handle[4]; }
+    internal unsafe struct LogHolder { private fixed byte handle[4]; }
+    internal unsafe struct LyncInstanceHolder { private fixed byte handle[4]; }
+    internal unsafe struct PresenceModuleHolder { private fixed byte handle[4]; }
+    internal unsafe struct RegistrationChangeHolder { private fixed byte handle[4]; }
 }
 
 // gcroot: a 4-byte GCHandle value rooting one managed object.
-internal struct CallModuleRoot { private int handle; }
-internal struct CallStartRoot { private int handle; }
-internal struct ContactAddRoot { private int handle; }
-internal struct ContactDeleteRoot { private int handle; }
-internal struct ContactListResetRoot { private int handle; }
-internal struct ContactUpdateRoot { private int handle; }
-internal struct ContactsModuleRoot { private int handle; }
-internal struct FatalErrorRoot { private int handle; }
-internal struct ListenerRefRoot { private int handle; }
-internal struct LogRoot { private int handle; }
-internal struct LyncInstanceRoot { private int handle; }
-internal struct PresenceModuleRoot { private int handle; }
-internal struct RegistrationChangeRoot { private int handle; }
-internal struct StringRoot { private int handle; }
+internal unsafe struct CallModuleRoot { private fixed byte handle[4]; }
+internal unsafe struct CallStartRoot { private fixed byte handle[4]; }
+internal unsafe struct ContactAddRoot { private fixed byte handle[4]; }
+internal unsafe struct ContactDeleteRoot { private fixed byte handle[4]; }
+internal unsafe struct ContactListResetRoot { private fixed byte handle[4]; }
+internal unsafe struct ContactUpdateRoot { private fixed byte handle[4]; }
+internal unsafe struct ContactsModuleRoot { private fixed byte handle[4]; }
+internal unsafe struct FatalErrorRoot { private fixed byte handle[4]; }
+internal unsafe struct ListenerRefRoot { private fixed byte handle[4]; }
+internal unsafe struct LogRoot { private fixed byte handle[4]; }
+internal unsafe struct LyncInstanceRoot { private fixed byte handle[4]; }
+internal unsafe struct PresenceModuleRoot { private fixed byte handle[4]; }
+internal unsafe struct RegistrationChangeRoot { private fixed byte handle[4]; }
+internal unsafe struct StringRoot { private fixed byte handle[4]; }
 
 /// <summary>GUID (16): a 4-byte field, two 2-byte fields, 8 bytes.</summary>
 internal unsafe struct _GUID { private fixed byte data[16]; }
