@@ -22,16 +22,6 @@ namespace LyncPlugin.Tests
             base.Dispose();
         }
 
-        /// <summary>The user calls the URI from Lync.</summary>
-        private static Conversation Call(string uri)
-        {
-            var conversation = Client.ConversationManager.AddConversation();
-            conversation.AddParticipant(Client.ContactManager.GetContactByUri(uri));
-            var audio = conversation.Modalities[ModalityTypes.AudioVideo];
-            audio.EndConnect(audio.BeginConnect(null, null));
-            return conversation;
-        }
-
         [Fact]
         public void ACallToAPhoneNumberIsEndedAndReported()
         {

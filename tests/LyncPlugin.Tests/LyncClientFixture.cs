@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using LyncPlugin.Core;
 using Microsoft.Lync.Model;
+using Microsoft.Lync.Model.Conversation;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,6 +42,16 @@ namespace LyncPlugin.Tests
         protected static LyncClient Client
         {
             get { return LyncClient.GetClient(); }
+        }
+
+        /// <summary>The user calls the URI from Lync.</summary>
+        protected static Conversation Call(string uri)
+        {
+            var conversation = Client.ConversationManager.AddConversation();
+            conversation.AddParticipant(Client.ContactManager.GetContactByUri(uri));
+            var audio = conversation.Modalities[ModalityTypes.AudioVideo];
+            audio.EndConnect(audio.BeginConnect(null, null));
+            return conversation;
         }
 
         public virtual void Dispose()

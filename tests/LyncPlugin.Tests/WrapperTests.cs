@@ -4,8 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using LyncPlugin.Contacts.Model;
 using Microsoft.Lync.Model;
-using Microsoft.Lync.Model.Conversation;
-using Microsoft.Lync.Model.Group;
 using raltelin.lp;
 using Xunit;
 
@@ -233,14 +231,6 @@ namespace LyncPlugin.Tests
             Call("tel:+15559876");
 
             Assert.Equal(new[] { "call +15551234" }, heard);
-        }
-
-        private static void Call(string uri)
-        {
-            var conversation = Client.ConversationManager.AddConversation();
-            conversation.AddParticipant(Client.ContactManager.GetContactByUri(uri));
-            var audio = conversation.Modalities[ModalityTypes.AudioVideo];
-            audio.EndConnect(audio.BeginConnect(null, null));
         }
 
         [Fact]
