@@ -118,6 +118,13 @@ namespace LyncPlugin.Tests
         [Fact]
         public void SignOutResetsTheListAndLoadingNeedsASignedInClient()
         {
+            // Signed in, but the contact manager is not there yet.
+            var property = typeof(LyncClient).GetProperty("ContactManager");
+            var manager = Client.ContactManager;
+            property.SetValue(Client, null);
+            Assert.Empty(contacts.LoadContacts());
+            property.SetValue(Client, manager);
+
             uint id = contacts.LoadContacts().First().Id;
 
             Client.SignOut();

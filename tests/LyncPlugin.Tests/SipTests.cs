@@ -18,7 +18,20 @@ namespace LyncPlugin.Tests
             Assert.Equal("+15551234", PhoneNumber.GetPhoneNumber("tel:+15551234"));
             Assert.Equal("+4412345", PhoneNumber.GetPhoneNumber("sip:%2B4412345@example.com;user=phone"));
             Assert.Equal("alice", PhoneNumber.GetPhoneNumber("sip:alice@example.com"));
+            Assert.Equal("(555)1234", PhoneNumber.GetPhoneNumber("sip:(555)1234@example.com;transport=tcp"));
             Assert.Equal("", PhoneNumber.GetPhoneNumber("http://example.com/"));
+        }
+
+        [Fact]
+        public void TheParserSplitsUserHostAndPortAndJoinsThemAgain()
+        {
+            var hostOnly = new Uri("sip:example.com:5070");
+            Assert.Equal("", hostOnly.UserInfo);
+            Assert.Equal("example.com", hostOnly.Host);
+            Assert.Equal(5070, hostOnly.Port);
+            Assert.Equal("+15551234", new Uri("tel:+15551234").UserInfo);
+
+            Assert.Equal("sip:alice@example.com:5060;user=phone", new Uri("sip:alice@example.com;user=phone").ToString());
         }
 
         [Fact]

@@ -210,6 +210,7 @@ namespace LyncPlugin.Contacts
                             foreach (Contact contact in distributionGroup.EndGetAllMembers(membersResult))
                             {
                                 loadedContacts.Add(contact);
+                                contact.ContactInformationChanged -= ContactChanged;
                                 contact.ContactInformationChanged += ContactChanged;
                             }
                         }
@@ -228,6 +229,7 @@ namespace LyncPlugin.Contacts
                         foreach (Contact contact2 in (ContactCollection)grp)
                         {
                             loadedContacts.Add(contact2);
+                            contact2.ContactInformationChanged -= ContactChanged;
                             contact2.ContactInformationChanged += ContactChanged;
                         }
                     }
@@ -243,7 +245,8 @@ namespace LyncPlugin.Contacts
             }
             finally
             {
-                if (!subscriptionEnabled)
+                // Without a contact manager there is nothing to subscribe to yet; the next load does it.
+                if (!subscriptionEnabled && lyncClient.ContactManager != null)
                 {
                     Logger.Debug("Lync.Contacts", "Subscribing contact events...");
                     foreach (var group in lyncClient.ContactManager.Groups)
@@ -472,6 +475,7 @@ namespace LyncPlugin.Contacts
                 return;
             }
             Logger.Debug("Lync.Contacts", "Contact added: " + e.Contact.Uri);
+            e.Contact.ContactInformationChanged -= ContactChanged;
             e.Contact.ContactInformationChanged += ContactChanged;
             ProcessLyncContact(e.Contact, ContactOp.ADD);
         }
@@ -489,6 +493,11 @@ namespace LyncPlugin.Contacts
 
         private void ContactChanged(object sender, ContactInformationChangedEventArgs e)
         {
+            // The contacts' handlers stay attached after dispose; a disposed module ignores them.
+            if (disposedValue)
+            {
+                return;
+            }
             // Only changes to the requested information types cause work; presence and other
             // changes are ignored.
             var result = e.ChangedContactInformation.Intersect(ContactInformationTypes).ToList();

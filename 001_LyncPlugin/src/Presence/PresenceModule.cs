@@ -145,6 +145,11 @@ namespace LyncPlugin.Presence
             }
             if (proceed == false)
             {
+                // The call has ended all the same, so the subscription is dropped as below.
+                if ((busy == false) && (subscriptionEnabled))
+                {
+                    ResetPresenceState();
+                }
                 return;
             }
 
@@ -166,9 +171,16 @@ namespace LyncPlugin.Presence
                 lyncClient.Self.BeginPublishContactInformation(presence,
                     ar =>
                     {
-                        // Runs on an SDK callback thread; an exception from
-                        // EndPublishContactInformation is not caught by the surrounding try.
-                        lyncClient.Self.EndPublishContactInformation(ar);
+                        // Runs on an SDK callback thread, out of reach of the surrounding try, so
+                        // a failed publish is caught here.
+                        try
+                        {
+                            lyncClient.Self.EndPublishContactInformation(ar);
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.Error(LOGGER_TAG, "Exception: " + e.Message);
+                        }
                     }, null);
             }
             catch (Exception e)

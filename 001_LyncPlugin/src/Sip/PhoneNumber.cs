@@ -64,13 +64,9 @@ namespace LyncPlugin.Sip
                     // http://, https_, etc are not handled
                     return string.Empty;
                 }
-                // The user part ends at the first ';' if there is one, otherwise at '@', e.g.
-                // "sip:123@host" gives end 7 and user "123".
-                int end = uriStr.IndexOf(';');
-                if (end == -1)
-                {
-                    end = uriStr.IndexOf('@');
-                }
+                // The user part ends at the first ';' or '@', e.g. "sip:123@host;transport=tcp"
+                // gives end 7 and user "123".
+                int end = uriStr.IndexOfAny(new char[] { ';', '@' });
                 // A tel URI with neither separator takes the rest of the string, e.g. "tel:+4412"
                 // gives "+4412".
                 if ((end == -1) && uriStr.StartsWith("tel:"))

@@ -12,8 +12,9 @@ namespace LyncPlugin.Sip
     {
         private string defaultPort = "";
 
-        // Regular expression used to parse userinfo
-        private static Regex rUserInfo = new Regex(@"(?<Scheme>\w+)\:(?:(?<User1>[\w-\+\.%\*]+)\:)?(?:(?<User2>[\w-\+\.%\*]+)@?)?(?<Host>[\w-\+\.]+)?(?:\:(?<Port>[\d]+))?");
+        // Regular expression used to parse userinfo: a sip or sips user ends at '@', a tel number
+        // has no host and stands as the user
+        private static Regex rUserInfo = new Regex(@"(?<Scheme>\w+)\:(?:(?:(?<User1>[\w-\+\.%\*]+)\:)?(?<User2>[\w-\+\.%\*]+)@|(?<=^tel:)(?<User2>[\w-\+\.%\*]+))?(?<Host>[\w-\+\.]+)?(?:\:(?<Port>[\d]+))?");
 
         // Regular expression used to extract URI parameters
         private static Regex rParameters = new Regex(@"(?<Parameters>(?<=;)[\w%]+\=[\w%]+(?=[;\?\s]|$))*");
@@ -118,8 +119,8 @@ namespace LyncPlugin.Sip
             }
 
             // Compare username and password
-            string userA = Uri.UnescapeDataString(matchA.Groups[2].Value + matchA.Groups[3].Value);
-            string userB = Uri.UnescapeDataString(matchB.Groups[2].Value + matchB.Groups[3].Value);
+            string userA = Uri.UnescapeDataString(matchA.Groups[2].Value + ":" + matchA.Groups[3].Value);
+            string userB = Uri.UnescapeDataString(matchB.Groups[2].Value + ":" + matchB.Groups[3].Value);
             // The user part is compared exactly, including case, after decoding; the host
             // comparison below ignores case.
             if (userA.Equals(userB) == false)
@@ -128,8 +129,8 @@ namespace LyncPlugin.Sip
             }
 
             // Compare host and port
-            string hostA = Uri.UnescapeDataString(matchA.Groups[4].Value + matchA.Groups[5].Value);
-            string hostB = Uri.UnescapeDataString(matchB.Groups[4].Value + matchB.Groups[5].Value);
+            string hostA = Uri.UnescapeDataString(matchA.Groups[4].Value + ":" + matchA.Groups[5].Value);
+            string hostB = Uri.UnescapeDataString(matchB.Groups[4].Value + ":" + matchB.Groups[5].Value);
             if (hostA.Equals(hostB, StringComparison.InvariantCultureIgnoreCase) == false)
             {
                 return false;
@@ -227,11 +228,9 @@ namespace LyncPlugin.Sip
             switch (components)
             {
                 case UriComponents.SerializationInfoString:
-                    // Together with UserInfo this rebuilds "scheme:userinfo" followed by
-                    // "host:port", but no '@' is put between user and host.
+                    // "scheme:" followed by "userinfo@host:port", then parameters and headers.
                     return GetComponents(uri, UriComponents.Scheme, format) + ":" +
-                        GetComponents(uri, UriComponents.UserInfo, format) +
-                        GetComponents(uri, UriComponents.HostAndPort, format) +
+                        GetComponents(uri, UriComponents.StrongAuthority, format) +
                         GetComponents(uri, UriComponents.PathAndQuery, format);
 
                 case UriComponents.Scheme:
@@ -373,8 +372,10 @@ namespace LyncPlugin.Sip
 
                 case UriComponents.StrongAuthority:
                     {
-                        // Host is absent here; this gives only "userinfo:port".
-                        return GetComponents(uri, UriComponents.UserInfo, format) + ":" + GetComponents(uri, UriComponents.StrongPort, format);
+                        // [userinfo@]host:port; the '@' stands only between a user and a host.
+                        string userInfo = GetComponents(uri, UriComponents.UserInfo, format);
+                        string host = GetComponents(uri, UriComponents.Host, format);
+                        return userInfo + (userInfo != "" && host != "" ? "@" : "") + host + ":" + GetComponents(uri, UriComponents.StrongPort, format);
                     }
 
                 case UriComponents.StrongPort:
