@@ -3574,9 +3574,9 @@ internal partial class Module1
 						}
 						catch (OutOfMemoryException)
 						{
-							// Fallback when the larger request fails: grow by just 4 slots. The
-							// extra 8 bytes give a little slack past the new capacity.
-							IntPtr ptr4 = Marshal.ReAllocHGlobal(new IntPtr((void*)ptr), new IntPtr((int)(*__pexit_list_size * 4u) + 8));
+							// Fallback when the larger request fails: grow by just 4 slots, which
+							// are 16 bytes.
+							IntPtr ptr4 = Marshal.ReAllocHGlobal(new IntPtr((void*)ptr), new IntPtr((int)(*__pexit_list_size * 4u) + 16));
 							// Rebases the end pointer by the distance the block moved.
 							ptr2 = (delegate*<void>*)((nint)ptr4.ToPointer() - (nint)ptr + (nint)ptr2);
 							ptr = (delegate*<void>*)ptr4.ToPointer();
