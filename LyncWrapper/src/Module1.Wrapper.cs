@@ -10,7 +10,7 @@ internal partial class Module1
 	/// wrapper) and LyncPlugin's log hook, the Lync instance, and its two events bound to the
 	/// listener ref. The log hook comes before the instance so that its first lines are heard.
 	/// </summary>
-	internal unsafe static LyncWrapperPrivate* nw(LyncWrapperPrivate* _this, LyncWrapper* wrapper)
+	internal unsafe static LyncWrapperPrivate* ConstructLyncWrapperPrivate(LyncWrapperPrivate* _this, LyncWrapper* wrapper)
 	{
 		InitLogHolder((msclr.LogHolder*)_this, null);
 		InitListenerRefHolder((msclr.ListenerRefHolder*)((nint)_this + 4), null);
@@ -27,13 +27,13 @@ internal partial class Module1
 		InitPresenceModuleHolder((msclr.PresenceModuleHolder*)((nint)_this + 48), null);
 		ResetListenerRef((msclr.ListenerRefHolder*)((nint)_this + 4), new LyncListenerRef(wrapper));
 		LyncListenerRef listenerRef = GetListenerRef((ListenerRefRoot*)((nint)_this + 4));
-		rv((msclr.LogHolder*)_this, new LyncPlugin.Logger.Log(listenerRef.onLog));
+		ResetLog((msclr.LogHolder*)_this, new LyncPlugin.Logger.Log(listenerRef.onLog));
 		LyncPlugin.Logger.Logged += GetLog((LogRoot*)_this);
 		ResetLyncInstance((msclr.LyncInstanceHolder*)((nint)_this + 8), new LyncPlugin.Core.LyncInstance());
 		LyncPlugin.Core.LyncInstance instance = GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8));
-		rf((msclr.RegistrationChangeHolder*)((nint)_this + 12), new LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange(listenerRef.onLyncRegistrationStateChange));
+		ResetRegistrationChangeHandler((msclr.RegistrationChangeHolder*)((nint)_this + 12), new LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange(listenerRef.onLyncRegistrationStateChange));
 		instance.LyncRegistrationStateChanged += GetRegistrationChangeHandler((RegistrationChangeRoot*)((nint)_this + 12));
-		ww((msclr.FatalErrorHolder*)((nint)_this + 16), new LyncPlugin.Core.LyncInstance.LyncFatalError(listenerRef.onLyncFatalError));
+		ResetFatalErrorHandler((msclr.FatalErrorHolder*)((nint)_this + 16), new LyncPlugin.Core.LyncInstance.LyncFatalError(listenerRef.onLyncFatalError));
 		instance.LyncFatalErrorOccurred += GetFatalErrorHandler((FatalErrorRoot*)((nint)_this + 16));
 		return _this;
 	}
@@ -43,7 +43,7 @@ internal partial class Module1
 	/// instance's events and the log hook are unhooked, the instance is disposed, and every
 	/// handle is freed. No native listener hears anything afterwards.
 	/// </summary>
-	internal unsafe static void nx(LyncWrapperPrivate* _this)
+	internal unsafe static void DestroyLyncWrapperPrivate(LyncWrapperPrivate* _this)
 	{
 		DisableCallInterception(_this);
 		ReleaseContactsModule(_this);
@@ -55,9 +55,9 @@ internal partial class Module1
 			instance.LyncFatalErrorOccurred -= GetFatalErrorHandler((FatalErrorRoot*)((nint)_this + 16));
 		}
 		LyncPlugin.Logger.Logged -= GetLog((LogRoot*)_this);
-		rf((msclr.RegistrationChangeHolder*)((nint)_this + 12), null);
-		ww((msclr.FatalErrorHolder*)((nint)_this + 16), null);
-		rv((msclr.LogHolder*)_this, null);
+		ResetRegistrationChangeHandler((msclr.RegistrationChangeHolder*)((nint)_this + 12), null);
+		ResetFatalErrorHandler((msclr.FatalErrorHolder*)((nint)_this + 16), null);
+		ResetLog((msclr.LogHolder*)_this, null);
 		ResetLyncInstance((msclr.LyncInstanceHolder*)((nint)_this + 8), null);
 		ResetListenerRef((msclr.ListenerRefHolder*)((nint)_this + 4), null);
 		FreePresenceModule((PresenceModuleRoot*)((nint)_this + 48));
@@ -79,12 +79,12 @@ internal partial class Module1
 	/// Constructs contact data in place: id 0, three empty wide strings, empty endpoint and photo
 	/// vectors.
 	/// </summary>
-	internal unsafe static TranslatedContactData* nf(TranslatedContactData* data)
+	internal unsafe static TranslatedContactData* ConstructTranslatedContactData(TranslatedContactData* data)
 	{
 		*(int*)data = 0;
-		ws((std.WideString*)((nint)data + 4), false, 0u);
-		ws((std.WideString*)((nint)data + 28), false, 0u);
-		ws((std.WideString*)((nint)data + 52), false, 0u);
+		TidyWideString((std.WideString*)((nint)data + 4), false, 0u);
+		TidyWideString((std.WideString*)((nint)data + 28), false, 0u);
+		TidyWideString((std.WideString*)((nint)data + 52), false, 0u);
 		ConstructEndpointVector((std.EndpointVector*)((nint)data + 76));
 		ConstructCharVector((std.CharVector*)((nint)data + 88));
 		return data;
@@ -93,13 +93,13 @@ internal partial class Module1
 	/// <summary>
 	/// Destroys contact data in place, in reverse order of construction; the 100 bytes stay.
 	/// </summary>
-	internal unsafe static void ni(TranslatedContactData* data)
+	internal unsafe static void DestroyTranslatedContactData(TranslatedContactData* data)
 	{
 		DestroyCharVector((std.CharVector*)((nint)data + 88));
 		DestroyEndpointVector((std.EndpointVector*)((nint)data + 76));
-		ws((std.WideString*)((nint)data + 52), true, 0u);
-		ws((std.WideString*)((nint)data + 28), true, 0u);
-		ws((std.WideString*)((nint)data + 4), true, 0u);
+		TidyWideString((std.WideString*)((nint)data + 52), true, 0u);
+		TidyWideString((std.WideString*)((nint)data + 28), true, 0u);
+		TidyWideString((std.WideString*)((nint)data + 4), true, 0u);
 	}
 
 	/// <summary>
@@ -107,7 +107,7 @@ internal partial class Module1
 	/// every endpoint's number and type, and the photo stream's bytes, read from its start. A null
 	/// contact or data pointer is left alone.
 	/// </summary>
-	internal unsafe static void ns(LyncPlugin.Contacts.Model.LyncContact contact, TranslatedContact* c)
+	internal unsafe static void TranslateContact(LyncPlugin.Contacts.Model.LyncContact contact, TranslatedContact* c)
 	{
 		if (c == null || *(TranslatedContactData**)c == null)
 		{
@@ -133,7 +133,7 @@ internal partial class Module1
 			// then destroyed.
 			ContactEndpointData item;
 			ContactEndpointData* ptr = &item;
-			ws((std.WideString*)ptr, false, 0u);
+			TidyWideString((std.WideString*)ptr, false, 0u);
 			try
 			{
 				fixed (char* number = endpoint.Number ?? "")
@@ -145,7 +145,7 @@ internal partial class Module1
 			}
 			finally
 			{
-				ws((std.WideString*)ptr, true, 0u);
+				TidyWideString((std.WideString*)ptr, true, 0u);
 			}
 		}
 		Stream photo = contact.PhotoStream;
@@ -175,9 +175,10 @@ internal partial class Module1
 
 	/// <summary>
 	/// new TranslatedContact[n] for the list: a 4-byte count just before n 4-byte contacts, each
-	/// constructed and filled with ns. DeleteContactList frees it with nt(list, 3).
+	/// constructed and filled with TranslateContact. DeleteContactList frees it with
+	/// DestroyTranslatedContactVector(list, 3).
 	/// </summary>
-	internal unsafe static TranslatedContact* nr(List<LyncPlugin.Contacts.Model.LyncContact> contacts)
+	internal unsafe static TranslatedContact* TranslateContacts(List<LyncPlugin.Contacts.Model.LyncContact> contacts)
 	{
 		uint count = (uint)contacts.Count;
 		void* block = NewArray(count * 4u + 4u);
@@ -190,17 +191,18 @@ internal partial class Module1
 		__ehvec_ctor((void*)list, 4u, count, &ConstructTranslatedContactElement, &DestroyTranslatedContactElement);
 		for (int i = 0; i < contacts.Count; i++)
 		{
-			ns(contacts[i], (TranslatedContact*)((nint)list + i * 4));
+			TranslateContact(contacts[i], (TranslatedContact*)((nint)list + i * 4));
 		}
 		return list;
 	}
 
 	/// <summary>
-	/// The contacts' deleting destructor. With bit 1 of flags, contact is an array from nr: its
-	/// count sits 4 bytes before it, every contact is destroyed, the last one first, and bit 0
-	/// frees the whole block. Without it, one contact is destroyed and bit 0 frees its 4 bytes.
+	/// The contacts' deleting destructor. With bit 1 of flags, contact is an array from
+	/// TranslateContacts: its count sits 4 bytes before it, every contact is destroyed, the last
+	/// one first, and bit 0 frees the whole block. Without it, one contact is destroyed and bit 0
+	/// frees its 4 bytes.
 	/// </summary>
-	internal unsafe static void* nt(TranslatedContact* contact, uint flags)
+	internal unsafe static void* DestroyTranslatedContactVector(TranslatedContact* contact, uint flags)
 	{
 		if ((flags & 2) != 0)
 		{
@@ -219,11 +221,11 @@ internal partial class Module1
 	/// <summary>
 	/// Copy-constructs an endpoint in raw memory: its own copy of the number, and the type.
 	/// </summary>
-	internal unsafe static ContactEndpointData* nu(ContactEndpointData* _this, ContactEndpointData* source)
+	internal unsafe static ContactEndpointData* CopyConstructEndpoint(ContactEndpointData* _this, ContactEndpointData* source)
 	{
-		ws((std.WideString*)_this, false, 0u);
+		TidyWideString((std.WideString*)_this, false, 0u);
 		char* number = 8u <= (uint)(*(int*)((nint)source + 20)) ? *(char**)source : (char*)source;
-		wt((std.WideString*)_this, number, (uint)(*(int*)((nint)source + 16)));
+		AssignWideChars((std.WideString*)_this, number, (uint)(*(int*)((nint)source + 16)));
 		*(int*)((nint)_this + 24) = *(int*)((nint)source + 24);
 		return _this;
 	}

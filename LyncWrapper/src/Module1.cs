@@ -369,8 +369,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Allocates the contact's 100-byte data block and initializes it with nf. If the allocation
-	/// returns null, the stored data pointer is null.
+	/// Allocates the contact's 100-byte data block and initializes it with
+	/// ConstructTranslatedContactData. If the allocation returns null, the stored data pointer is
+	/// null.
 	/// </summary>
 	internal unsafe static TranslatedContact* ConstructTranslatedContact(TranslatedContact* contact)
 	{
@@ -378,7 +379,7 @@ internal partial class Module1
 		TranslatedContactData* ptr = (TranslatedContactData*)@new(100u);
 		if (ptr != null)
 		{
-			ptr2 = nf(ptr);
+			ptr2 = ConstructTranslatedContactData(ptr);
 		}
 		else
 		{
@@ -397,7 +398,7 @@ internal partial class Module1
 		TranslatedContactData* ptr = *(TranslatedContactData**)contact;
 		if (ptr != null)
 		{
-			ni(ptr);
+			DestroyTranslatedContactData(ptr);
 			delete((void*)ptr, 100u);
 		}
 	}
@@ -405,9 +406,9 @@ internal partial class Module1
 	/// <summary>
 	/// Destroys data in place. Bit 0 of flags also frees its 100-byte block.
 	/// </summary>
-	internal unsafe static void* DestroyTranslatedContactData(TranslatedContactData* data, uint flags)
+	internal unsafe static void* DestroyTranslatedContactDataScalar(TranslatedContactData* data, uint flags)
 	{
-		ni(data);
+		DestroyTranslatedContactData(data);
 		if ((flags & 1) != 0)
 		{
 			delete((void*)data, 100u);
@@ -458,7 +459,7 @@ internal partial class Module1
 			ResetCallModule((msclr.CallModuleHolder*)ptr, _new_ptr);
 			LyncPlugin.Calls.CallModule.LyncCallStart callStart = new LyncPlugin.Calls.CallModule.LyncCallStart(GetListenerRef((ListenerRefRoot*)((nint)_this + 4)).onLyncCallStart);
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 24);
-			qq((msclr.CallStartHolder*)ptr2, callStart);
+			ResetCallStartHandler((msclr.CallStartHolder*)ptr2, callStart);
 			LyncPlugin.Calls.CallModule.LyncCallStart t = GetCallStartHandler((CallStartRoot*)ptr2);
 			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted += t;
 		}
@@ -476,7 +477,7 @@ internal partial class Module1
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 24);
 			LyncPlugin.Calls.CallModule.LyncCallStart t = GetCallStartHandler((CallStartRoot*)ptr2);
 			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted -= t;
-			qq((msclr.CallStartHolder*)ptr2, null);
+			ResetCallStartHandler((msclr.CallStartHolder*)ptr2, null);
 			ResetCallModule((msclr.CallModuleHolder*)ptr, null);
 		}
 	}
@@ -529,12 +530,13 @@ internal partial class Module1
 						TranslatedContactData* ptr4;
 						if (ptr3 != null)
 						{
-							ptr4 = nf(ptr3);
+							ptr4 = ConstructTranslatedContactData(ptr3);
 						}
 						else
 						{
 							// If the 100-byte allocation returns null, the contact's data pointer
-							// is null. ns and later readers such as GetContactData see that null.
+							// is null. TranslateContact and later readers such as GetContactData
+							// see that null.
 							ptr4 = null;
 						}
 						*(TranslatedContactData**)ptr2 = ptr4;
@@ -553,18 +555,18 @@ internal partial class Module1
 						delete((void*)ptr2, 4u);
 					}
 				}
-				// ns fills the new contact from the managed contact. It runs after the try, so a
-				// failure inside ns is not covered by the finally.
-				ns(contact, ptr);
+				// TranslateContact fills the new contact from the managed contact. It runs after
+				// the try, so a failure inside TranslateContact is not covered by the finally.
+				TranslateContact(contact, ptr);
 			}
 		}
 		return ptr;
 	}
 
 	/// <summary>
-	/// Loads all contacts into a native array built by nr. It returns false when signed out, and
-	/// then leaves *result and *length unwritten, so callers must not read them on false. On
-	/// success, *length equals the managed list count.
+	/// Loads all contacts into a native array built by TranslateContacts. It returns false when
+	/// signed out, and then leaves *result and *length unwritten, so callers must not read them on
+	/// false. On success, *length equals the managed list count.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool LoadPrivateContacts(LyncWrapperPrivate* _this, TranslatedContact** result, int* length)
@@ -578,7 +580,7 @@ internal partial class Module1
 		{
 			EnsureContactsModule(_this);
 			List<LyncPlugin.Contacts.Model.LyncContact> contacts = GetContactsModule((ContactsModuleRoot*)((nint)_this + 28)).LoadContacts();
-			*result = nr(contacts);
+			*result = TranslateContacts(contacts);
 			*length = contacts.Count;
 			result2 = true;
 		}
@@ -601,7 +603,7 @@ internal partial class Module1
 		{
 			EnsureContactsModule(_this);
 			List<LyncPlugin.Contacts.Model.LyncContact> contacts = GetContactsModule((ContactsModuleRoot*)((nint)_this + 28)).MatchContact(new string(number));
-			*result = nr(contacts);
+			*result = TranslateContacts(contacts);
 			*length = contacts.Count;
 			result2 = true;
 		}
@@ -623,7 +625,7 @@ internal partial class Module1
 		{
 			EnsureContactsModule(_this);
 			List<LyncPlugin.Contacts.Model.LyncContact> contacts = GetContactsModule((ContactsModuleRoot*)((nint)_this + 28)).SearchContacts(new string(query));
-			*result = nr(contacts);
+			*result = TranslateContacts(contacts);
 			*length = contacts.Count;
 			result2 = true;
 		}
@@ -645,22 +647,22 @@ internal partial class Module1
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 4);
 			LyncPlugin.Contacts.ContactsModule.ContactListReset contactListReset = new LyncPlugin.Contacts.ContactsModule.ContactListReset(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactListReset);
 			LyncWrapperPrivate* ptr3 = (LyncWrapperPrivate*)((nint)_this + 32);
-			qf((msclr.ContactListResetHolder*)ptr3, contactListReset);
+			ResetContactListResetHandler((msclr.ContactListResetHolder*)ptr3, contactListReset);
 			LyncPlugin.Contacts.ContactsModule.ContactListReset contactListReset2 = GetContactListResetHandler((ContactListResetRoot*)ptr3);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted += contactListReset2;
 			LyncPlugin.Contacts.ContactsModule.ContactAdd _new_ptr2 = new LyncPlugin.Contacts.ContactsModule.ContactAdd(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactAdded);
 			LyncWrapperPrivate* ptr4 = (LyncWrapperPrivate*)((nint)_this + 36);
-			qa((msclr.ContactAddHolder*)ptr4, _new_ptr2);
+			ResetContactAddHandler((msclr.ContactAddHolder*)ptr4, _new_ptr2);
 			LyncPlugin.Contacts.ContactsModule.ContactAdd contactAdd = GetContactAddHandler((ContactAddRoot*)ptr4);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded += contactAdd;
 			LyncPlugin.Contacts.ContactsModule.ContactUpdate _new_ptr3 = new LyncPlugin.Contacts.ContactsModule.ContactUpdate(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactUpdated);
 			LyncWrapperPrivate* ptr5 = (LyncWrapperPrivate*)((nint)_this + 40);
-			pv((msclr.ContactUpdateHolder*)ptr5, _new_ptr3);
+			ResetContactUpdateHandler((msclr.ContactUpdateHolder*)ptr5, _new_ptr3);
 			LyncPlugin.Contacts.ContactsModule.ContactUpdate contactUpdate = GetContactUpdateHandler((ContactUpdateRoot*)ptr5);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated += contactUpdate;
 			LyncPlugin.Contacts.ContactsModule.ContactDelete _new_ptr4 = new LyncPlugin.Contacts.ContactsModule.ContactDelete(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactDeleted);
 			LyncWrapperPrivate* ptr6 = (LyncWrapperPrivate*)((nint)_this + 44);
-			pq((msclr.ContactDeleteHolder*)ptr6, _new_ptr4);
+			ResetContactDeleteHandler((msclr.ContactDeleteHolder*)ptr6, _new_ptr4);
 			LyncPlugin.Contacts.ContactsModule.ContactDelete contactDelete = GetContactDeleteHandler((ContactDeleteRoot*)ptr6);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted += contactDelete;
 		}
@@ -678,19 +680,19 @@ internal partial class Module1
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 32);
 			LyncPlugin.Contacts.ContactsModule.ContactListReset t = GetContactListResetHandler((ContactListResetRoot*)ptr2);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted -= t;
-			qf((msclr.ContactListResetHolder*)ptr2, null);
+			ResetContactListResetHandler((msclr.ContactListResetHolder*)ptr2, null);
 			LyncWrapperPrivate* ptr3 = (LyncWrapperPrivate*)((nint)_this + 36);
 			LyncPlugin.Contacts.ContactsModule.ContactAdd t2 = GetContactAddHandler((ContactAddRoot*)ptr3);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded -= t2;
-			qa((msclr.ContactAddHolder*)ptr3, null);
+			ResetContactAddHandler((msclr.ContactAddHolder*)ptr3, null);
 			LyncWrapperPrivate* ptr4 = (LyncWrapperPrivate*)((nint)_this + 40);
 			LyncPlugin.Contacts.ContactsModule.ContactUpdate t3 = GetContactUpdateHandler((ContactUpdateRoot*)ptr4);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated -= t3;
-			pv((msclr.ContactUpdateHolder*)ptr4, null);
+			ResetContactUpdateHandler((msclr.ContactUpdateHolder*)ptr4, null);
 			LyncWrapperPrivate* ptr5 = (LyncWrapperPrivate*)((nint)_this + 44);
 			LyncPlugin.Contacts.ContactsModule.ContactDelete t4 = GetContactDeleteHandler((ContactDeleteRoot*)ptr5);
 			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted -= t4;
-			pq((msclr.ContactDeleteHolder*)ptr5, null);
+			ResetContactDeleteHandler((msclr.ContactDeleteHolder*)ptr5, null);
 			ResetContactsModule((msclr.ContactsModuleHolder*)ptr, null);
 		}
 	}
@@ -721,9 +723,10 @@ internal partial class Module1
 	/// <summary>
 	/// Builds the public wrapper. The layout is logger at +0, state listener at +4, call
 	/// interceptor at +8, contact listener at +12, and the private part at +16. The interceptor and
-	/// contact listener start as null. The private part is 52 bytes and is built by nw. If nw
-	/// throws, the raw block is freed in the finally. If the allocation itself returns null, the
-	/// private pointer stays null and every call that goes through +16 will use a null base.
+	/// contact listener start as null. The private part is 52 bytes and is built by
+	/// ConstructLyncWrapperPrivate. If ConstructLyncWrapperPrivate throws, the raw block is freed
+	/// in the finally. If the allocation itself returns null, the private pointer stays null and
+	/// every call that goes through +16 will use a null base.
 	/// </summary>
 	internal unsafe static LyncWrapper* ConstructLyncWrapper(LyncWrapper* _this, LyncStateListener* listener, LyncLogger* logger)
 	{
@@ -738,7 +741,7 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				ptr2 = nw(ptr, _this);
+				ptr2 = ConstructLyncWrapperPrivate(ptr, _this);
 				flag = true;
 			}
 			else
@@ -759,15 +762,15 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Tears down the private part with nx, then frees its 52 bytes. A null private pointer is
-	/// skipped.
+	/// Tears down the private part with DestroyLyncWrapperPrivate, then frees its 52 bytes. A null
+	/// private pointer is skipped.
 	/// </summary>
 	internal unsafe static void DestroyLyncWrapper(LyncWrapper* _this)
 	{
 		LyncWrapperPrivate* ptr = *(LyncWrapperPrivate**)((nint)_this + 16);
 		if (ptr != null)
 		{
-			nx(ptr);
+			DestroyLyncWrapperPrivate(ptr);
 			delete((void*)ptr, 52u);
 		}
 	}
@@ -776,9 +779,9 @@ internal partial class Module1
 	/// Destroys the private part in place. Bit 0 of flags also frees its 52-byte block; other bits
 	/// are ignored.
 	/// </summary>
-	internal unsafe static void* DestroyLyncWrapperPrivate(LyncWrapperPrivate* _this, uint flags)
+	internal unsafe static void* DestroyLyncWrapperPrivateScalar(LyncWrapperPrivate* _this, uint flags)
 	{
-		nx(_this);
+		DestroyLyncWrapperPrivate(_this);
 		if ((flags & 1) != 0)
 		{
 			delete((void*)_this, 52u);
@@ -873,14 +876,15 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Frees an array returned by the Load, Match or Search calls. The flag value 3 passed to nt
-	/// matches the array form of the deleting destructor. A null list is ignored.
+	/// Frees an array returned by the Load, Match or Search calls. The flag value 3 passed to
+	/// DestroyTranslatedContactVector matches the array form of the deleting destructor. A null
+	/// list is ignored.
 	/// </summary>
 	internal unsafe static void DeleteContactList(TranslatedContact* list)
 	{
 		if (list != null)
 		{
-			nt(list, 3u);
+			DestroyTranslatedContactVector(list, 3u);
 		}
 	}
 
@@ -949,7 +953,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactDeleteHolder* AssignContactDeleteHandler(msclr.ContactDeleteHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactDelete _right)
 	{
-		pq(holder, _right);
+		ResetContactDeleteHandler(holder, _right);
 		return holder;
 	}
 
@@ -967,7 +971,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactUpdateHolder* AssignContactUpdateHandler(msclr.ContactUpdateHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactUpdate _right)
 	{
-		pv(holder, _right);
+		ResetContactUpdateHandler(holder, _right);
 		return holder;
 	}
 
@@ -985,7 +989,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactAddHolder* AssignContactAddHandler(msclr.ContactAddHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactAdd _right)
 	{
-		qa(holder, _right);
+		ResetContactAddHandler(holder, _right);
 		return holder;
 	}
 
@@ -1003,7 +1007,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactListResetHolder* AssignContactListResetHandler(msclr.ContactListResetHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactListReset _right)
 	{
-		qf(holder, _right);
+		ResetContactListResetHandler(holder, _right);
 		return holder;
 	}
 
@@ -1069,7 +1073,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.CallStartHolder* AssignCallStartHandler(msclr.CallStartHolder* holder, LyncPlugin.Calls.CallModule.LyncCallStart _right)
 	{
-		qq(holder, _right);
+		ResetCallStartHandler(holder, _right);
 		return holder;
 	}
 
@@ -1135,7 +1139,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.FatalErrorHolder* AssignFatalErrorHandler(msclr.FatalErrorHolder* holder, LyncPlugin.Core.LyncInstance.LyncFatalError _right)
 	{
-		ww(holder, _right);
+		ResetFatalErrorHandler(holder, _right);
 		return holder;
 	}
 
@@ -1153,7 +1157,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.RegistrationChangeHolder* AssignRegistrationChangeHandler(msclr.RegistrationChangeHolder* holder, LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange _right)
 	{
-		rf(holder, _right);
+		ResetRegistrationChangeHandler(holder, _right);
 		return holder;
 	}
 
@@ -1269,7 +1273,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.LogHolder* AssignLog(msclr.LogHolder* holder, LyncPlugin.Logger.Log _right)
 	{
-		rv(holder, _right);
+		ResetLog(holder, _right);
 		return holder;
 	}
 
@@ -1310,7 +1314,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyEndpointVector(std.EndpointVector* vector)
 	{
-		wg(vector);
+		TidyEndpointVector(vector);
 	}
 
 	internal unsafe static std.EndpointVector* ConstructEndpointVector(std.EndpointVector* vector)
@@ -1322,8 +1326,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Counts characters up to the first null, then assigns exactly that many through wt. _Ptr must
-	/// be non-null and terminated.
+	/// Counts characters up to the first null, then assigns exactly that many through
+	/// AssignWideChars. _Ptr must be non-null and terminated.
 	/// </summary>
 	internal unsafe static std.WideString* AssignWideString(std.WideString* text, char* _Ptr)
 	{
@@ -1343,7 +1347,7 @@ internal partial class Module1
 			while (*(short*)ptr != 0);
 			num = (uint)(int)((nint)ptr - (nint)_Ptr >> 1);
 		}
-		return wt(text, _Ptr, num);
+		return AssignWideChars(text, _Ptr, num);
 	}
 
 	internal unsafe static void DestroyWideStringPair(std.WideStringPair* pair)
@@ -1468,7 +1472,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactDeleteHolder* ReplaceContactDeleteHandler(msclr.ContactDeleteHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactDelete _right)
 	{
-		pq(holder, _right);
+		ResetContactDeleteHandler(holder, _right);
 		return holder;
 	}
 
@@ -1513,7 +1517,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactUpdateHolder* ReplaceContactUpdateHandler(msclr.ContactUpdateHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactUpdate _right)
 	{
-		pv(holder, _right);
+		ResetContactUpdateHandler(holder, _right);
 		return holder;
 	}
 
@@ -1558,7 +1562,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactAddHolder* ReplaceContactAddHandler(msclr.ContactAddHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactAdd _right)
 	{
-		qa(holder, _right);
+		ResetContactAddHandler(holder, _right);
 		return holder;
 	}
 
@@ -1603,7 +1607,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.ContactListResetHolder* ReplaceContactListResetHandler(msclr.ContactListResetHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactListReset _right)
 	{
-		qf(holder, _right);
+		ResetContactListResetHandler(holder, _right);
 		return holder;
 	}
 
@@ -1693,7 +1697,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.CallStartHolder* ReplaceCallStartHandler(msclr.CallStartHolder* holder, LyncPlugin.Calls.CallModule.LyncCallStart _right)
 	{
-		qq(holder, _right);
+		ResetCallStartHandler(holder, _right);
 		return holder;
 	}
 
@@ -1774,7 +1778,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.FatalErrorHolder* ReplaceFatalErrorHandler(msclr.FatalErrorHolder* holder, LyncPlugin.Core.LyncInstance.LyncFatalError _right)
 	{
-		ww(holder, _right);
+		ResetFatalErrorHandler(holder, _right);
 		return holder;
 	}
 
@@ -1819,7 +1823,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.RegistrationChangeHolder* ReplaceRegistrationChangeHandler(msclr.RegistrationChangeHolder* holder, LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange _right)
 	{
-		rf(holder, _right);
+		ResetRegistrationChangeHandler(holder, _right);
 		return holder;
 	}
 
@@ -1954,7 +1958,7 @@ internal partial class Module1
 
 	internal unsafe static msclr.LogHolder* ReplaceLog(msclr.LogHolder* holder, LyncPlugin.Logger.Log _right)
 	{
-		rv(holder, _right);
+		ResetLog(holder, _right);
 		return holder;
 	}
 
@@ -2099,7 +2103,7 @@ internal partial class Module1
 			while (*(short*)ptr != 0);
 			num = (uint)(int)((nint)ptr - (nint)_Ptr >> 1);
 		}
-		return wt(text, _Ptr, num);
+		return AssignWideChars(text, _Ptr, num);
 	}
 
 	internal unsafe static std.CharAllocator* CharVectorStorageAllocator(std.CharVectorStorage* storage)
@@ -2361,7 +2365,7 @@ internal partial class Module1
 	/// <summary>
 	/// Moves _Right into text. Short strings are copied inline, including the terminator, which is
 	/// size + 1 characters. Long strings hand over the heap pointer and clear it in _Right, so only
-	/// one side owns it. ws then leaves _Right as a valid empty string.
+	/// one side owns it. TidyWideString then leaves _Right as a valid empty string.
 	/// </summary>
 	internal unsafe static void WideStringTakeContents(std.WideString* text, std.WideString* _Right)
 	{
@@ -2383,7 +2387,7 @@ internal partial class Module1
 		}
 		*(int*)((nint)text + 16) = *(int*)((nint)_Right + 16);
 		*(int*)((nint)text + 20) = *(int*)((nint)_Right + 20);
-		ws(_Right, false, 0u);
+		TidyWideString(_Right, false, 0u);
 	}
 
 	/// <summary>
@@ -2647,19 +2651,19 @@ internal partial class Module1
 
 	/// <summary>
 	/// Grows by at least one element when last equals end, then copy-constructs the new endpoint at
-	/// last with nu and advances last by one 28-byte element. The null check covers a vector that
-	/// has no storage.
+	/// last with CopyConstructEndpoint and advances last by one 28-byte element. The null check
+	/// covers a vector that has no storage.
 	/// </summary>
 	internal unsafe static void PushEndpoint(std.EndpointVector* vector, ContactEndpointData* endpoint)
 	{
 		if (*(int*)((nint)vector + 4) == *(int*)((nint)vector + 8))
 		{
-			abb(vector, 1u);
+			ReserveEndpoints(vector, 1u);
 		}
 		ContactEndpointData* last = *(ContactEndpointData**)((nint)vector + 4);
 		if (last != null)
 		{
-			nu(last, endpoint);
+			CopyConstructEndpoint(last, endpoint);
 		}
 		*(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 28;
 	}
@@ -2692,7 +2696,7 @@ internal partial class Module1
 
 	internal unsafe static ContactEndpointData* UninitializedMoveEndpoints(std.EndpointVector* vector, ContactEndpointData* _First, ContactEndpointData* _Last, ContactEndpointData* _Ptr)
 	{
-		return abu(_First, _Last, _Ptr, (std.EndpointAllocator*)vector);
+		return UninitializedMoveEndpointRange(_First, _Last, _Ptr, (std.EndpointAllocator*)vector);
 	}
 
 	internal unsafe static std.CharAllocator* ConvertCharAllocator(std.CharAllocator* allocator, std.CharWrapAllocator* _Right)
@@ -2890,7 +2894,7 @@ internal partial class Module1
 	{
 		if (_Ptr != null)
 		{
-			nu(_Ptr, source);
+			CopyConstructEndpoint(_Ptr, source);
 		}
 	}
 
@@ -2973,7 +2977,7 @@ internal partial class Module1
 	{
 		if (_Ptr != null)
 		{
-			nu(_Ptr, source);
+			CopyConstructEndpoint(_Ptr, source);
 		}
 	}
 
@@ -3029,7 +3033,7 @@ internal partial class Module1
 	{
 		if (_Ptr != null)
 		{
-			nu(_Ptr, source);
+			CopyConstructEndpoint(_Ptr, source);
 		}
 	}
 
@@ -3114,15 +3118,16 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// True when native startup still has to be done here: either adl() holds while ku is clear, or
-	/// adm() holds while lb is clear and native startup has not begun.
+	/// True when native startup still has to be done here: either HasPerProcess() holds while
+	/// s_defaultDomainInitializedPerProcess is clear, or HasNative() holds while
+	/// s_defaultDomainInitializedNative is clear and native startup has not begun.
 	/// </summary>
 	[SecuritySafeCritical]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsNativeInitialization()
 	{
 		int num;
-		if (adl() && !ku || adm() && !lb && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized)
+		if (HasPerProcess() && !s_defaultDomainInitializedPerProcess || HasNative() && !s_defaultDomainInitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized)
 		{
 			num = 1;
 		}
@@ -3136,7 +3141,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeInitializedFromDll()
 	{
-		return ks;
+		return s_defaultDomainInitializedNativeFromDll;
 	}
 
 	internal static void ResetInitialized()
@@ -3175,14 +3180,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Sets the failure message for this stage before running it, so a throw from adp() reports
-	/// this stage.
+	/// Sets the failure message for this stage before running it, so a throw from
+	/// InitializePerProcess() reports this stage.
 	/// </summary>
 	[SecuritySafeCritical]
 	internal unsafe static void InitializeDefaultAppDomain(LanguageSupport* languageSupport)
 	{
 		SetStringRoot((StringRoot*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		adp();
+		InitializePerProcess();
 	}
 
 	/// <summary>
@@ -3203,29 +3208,29 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Runs the exit callbacks, then clears the native startup state. _cexit runs only when ky is
-	/// set, and the startup state is reset to uninitialized afterwards so that a later load can
-	/// initialize again.
+	/// Runs the exit callbacks, then clears the native startup state. _cexit runs only when
+	/// s_defaultDomainRanNativeStartup is set, and the startup state is reset to uninitialized
+	/// afterwards so that a later load can initialize again.
 	/// </summary>
 	[SecurityCritical]
 	internal unsafe static int UninitializeDefaultDomain(void* cookie)
 	{
 		_exit_callback();
-		ku = false;
-		if (ky)
+		s_defaultDomainInitializedPerProcess = false;
+		if (s_defaultDomainRanNativeStartup)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_state_uninitialized;
-			ky = false;
+			s_defaultDomainRanNativeStartup = false;
 		}
-		lb = false;
+		s_defaultDomainInitializedNative = false;
 		return 0;
 	}
 
 	/// <summary>
 	/// Runs when the domain unloads. The exchange on s_uninitialized makes this body run at most
 	/// once, even if the event fires more than once. The appdomain exit callbacks always run; the
-	/// step after them runs only for the last reference to kv.
+	/// step after them runs only for the last reference to s_domainCount.
 	/// </summary>
 	[SecurityCritical, PrePrepareMethod, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static void DomainUnload(object sender, EventArgs e)
@@ -3233,30 +3238,31 @@ internal partial class Module1
 		if (s_initialized != 0 && Interlocked.Exchange(ref s_uninitialized, 1) == 0)
 		{
 			// The decrement is taken before the callbacks run, so a failing callback cannot leave
-			// kv undecremented.
-			bool lastReference = Interlocked.Decrement(ref kv) == 0;
+			// s_domainCount undecremented.
+			bool lastReference = Interlocked.Decrement(ref s_domainCount) == 0;
 			InvokeAppExitCallback();
 			if (lastReference)
 			{
-				aeg();
+				UninitializeInDefaultDomain();
 			}
 		}
 	}
 
 	/// <summary>
-	/// Undoes the kv increment from InitializeLanguageSupport after a failed load. Any exception
-	/// raised during cleanup is wrapped with the original load failure, so neither cause is lost.
+	/// Undoes the s_domainCount increment from InitializeLanguageSupport after a failed load. Any
+	/// exception raised during cleanup is wrapped with the original load failure, so neither cause
+	/// is lost.
 	/// </summary>
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), SecurityCritical, DebuggerStepThrough]
 	internal unsafe static void Cleanup(LanguageSupport* languageSupport, System.Exception innerException)
 	{
 		try
 		{
-			bool lastReference = Interlocked.Decrement(ref kv) == 0;
+			bool lastReference = Interlocked.Decrement(ref s_domainCount) == 0;
 			InvokeAppExitCallback();
 			if (lastReference)
 			{
-				aeg();
+				UninitializeInDefaultDomain();
 			}
 		}
 		catch (System.Exception nestedException)
@@ -3295,23 +3301,23 @@ internal partial class Module1
 		{
 			SetStringRoot((StringRoot*)languageSupport, "The C++ module failed to load.\n");
 			// The increment sits in a constrained finally block, so it cannot be interrupted
-			// between the increment and setting flag. Cleanup then decrements kv exactly when it
-			// was incremented.
+			// between the increment and setting flag. Cleanup then decrements s_domainCount exactly
+			// when it was incremented.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref kv);
+				Interlocked.Increment(ref s_domainCount);
 				flag = true;
 			}
-			aed(languageSupport);
+			RunInitializationStages(languageSupport);
 		}
 		catch (System.Exception ex)
 		{
-			// Cleanup is only valid after kv was incremented. If the failure came before that,
-			// decrementing would unbalance the count.
+			// Cleanup is only valid after s_domainCount was incremented. If the failure came before
+			// that, decrementing would unbalance the count.
 			if (flag)
 			{
 				Cleanup(languageSupport, ex);
@@ -3396,14 +3402,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Clears the stored handle before aet() records the new lock object, so a stale handle is
-	/// never read back.
+	/// Clears the stored handle before StoreExitLockHandle() records the new lock object, so a
+	/// stale handle is never read back.
 	/// </summary>
 	[DebuggerStepThrough, SecurityCritical]
 	internal unsafe static void CreateExitLock(object value)
 	{
 		s_exitLockHandle = null;
-		aet(value);
+		StoreExitLockHandle(value);
 	}
 
 	[DebuggerStepThrough, SecurityCritical]
@@ -3411,7 +3417,7 @@ internal partial class Module1
 	internal static bool IsExitLockInitialized()
 	{
 		int num;
-		if (aeu() == null)
+		if (GetExitLock() == null)
 		{
 			num = 0;
 		}
@@ -3438,8 +3444,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// When the count drops to zero, aev() is called. A count that reaches zero before a matching
-	/// add is never revisited.
+	/// When the count drops to zero, FreeExitLockHandle() is called. A count that reaches zero
+	/// before a matching add is never revisited.
 	/// </summary>
 	[DebuggerStepThrough, SecurityCritical]
 	internal static void RemoveExitLockReference()
@@ -3447,20 +3453,20 @@ internal partial class Module1
 		s_exitLockRefCount = s_exitLockRefCount - 1;
 		if (s_exitLockRefCount == 0)
 		{
-			aev();
+			FreeExitLockHandle();
 		}
 	}
 
 	[SecurityCritical, DebuggerStepThrough]
 	internal static void EnterExitLock()
 	{
-		Monitor.Enter(aeu());
+		Monitor.Enter(GetExitLock());
 	}
 
 	[DebuggerStepThrough, SecurityCritical]
 	internal static void LeaveExitLock()
 	{
-		Monitor.Exit(aeu());
+		Monitor.Exit(GetExitLock());
 	}
 
 	/// <summary>
@@ -3625,9 +3631,9 @@ internal partial class Module1
 		if (InitializeExitLock() == result)
 		{
 			IntPtr ptr = Marshal.AllocHGlobal(128);
-			ll = (delegate*<void>*)EncodePointer(ptr.ToPointer());
-			lq = ll;
-			lm = 32u;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(ptr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result2 = 1;
 		}
 		return result2;

@@ -12,7 +12,7 @@ internal partial class Module1
 	/// the terminator is allocated and the old heap buffer freed. Capacity grows to _Count | 7, or
 	/// 1.5 times the old capacity when that is larger.
 	/// </summary>
-	internal unsafe static std.WideString* wt(std.WideString* text, char* _Ptr, uint _Count)
+	internal unsafe static std.WideString* AssignWideChars(std.WideString* text, char* _Ptr, uint _Count)
 	{
 		uint capacity = (uint)(*(int*)((nint)text + 20));
 		if (_Count <= capacity)
@@ -56,7 +56,7 @@ internal partial class Module1
 	/// _Newsize characters move inline and the heap buffer is freed. The string is then inline
 	/// (capacity 7) with size _Newsize. With _Built false it makes an empty string of raw memory.
 	/// </summary>
-	internal unsafe static void ws(std.WideString* text, bool _Built, uint _Newsize)
+	internal unsafe static void TidyWideString(std.WideString* text, bool _Built, uint _Newsize)
 	{
 		uint capacity = (uint)(*(int*)((nint)text + 20));
 		if (_Built && 8u <= capacity)
@@ -73,7 +73,7 @@ internal partial class Module1
 	/// vector&lt;ContactEndpointData&gt;::_Tidy: destroys every endpoint's number, frees the
 	/// storage by its capacity and zeroes the three pointers. An empty vector is left as it is.
 	/// </summary>
-	internal unsafe static void wg(std.EndpointVector* vector)
+	internal unsafe static void TidyEndpointVector(std.EndpointVector* vector)
 	{
 		ContactEndpointData* first = *(ContactEndpointData**)vector;
 		if (first != null)
@@ -81,7 +81,7 @@ internal partial class Module1
 			ContactEndpointData* last = *(ContactEndpointData**)((nint)vector + 4);
 			for (ContactEndpointData* ptr = first; ptr != last; ptr = (ContactEndpointData*)((nint)ptr + 28))
 			{
-				ws((std.WideString*)ptr, true, 0u);
+				TidyWideString((std.WideString*)ptr, true, 0u);
 			}
 			DeallocateEndpoints((std.EndpointAllocator*)vector, first, EndpointVectorCapacity(vector));
 			*(int*)vector = 0;
@@ -93,9 +93,9 @@ internal partial class Module1
 	/// <summary>
 	/// vector&lt;ContactEndpointData&gt;::_Reserve(_Count): makes room for _Count more endpoints.
 	/// The new capacity comes from EndpointVectorGrowTo; the endpoints move into the new storage
-	/// with abu and the old storage is tidied.
+	/// with UninitializedMoveEndpointRange and the old storage is tidied.
 	/// </summary>
-	internal unsafe static void abb(std.EndpointVector* vector, uint _Count)
+	internal unsafe static void ReserveEndpoints(std.EndpointVector* vector, uint _Count)
 	{
 		if (EndpointVectorUnusedCapacity(vector) < _Count)
 		{
@@ -109,8 +109,8 @@ internal partial class Module1
 			}
 			uint capacity = EndpointVectorGrowTo(vector, size + _Count);
 			ContactEndpointData* first = AllocateEndpoints((std.EndpointAllocator*)vector, capacity);
-			abu(*(ContactEndpointData**)vector, *(ContactEndpointData**)((nint)vector + 4), first, (std.EndpointAllocator*)vector);
-			wg(vector);
+			UninitializedMoveEndpointRange(*(ContactEndpointData**)vector, *(ContactEndpointData**)((nint)vector + 4), first, (std.EndpointAllocator*)vector);
+			TidyEndpointVector(vector);
 			*(int*)vector = (int)first;
 			*(int*)((nint)vector + 4) = (int)first + (int)(size * 28u);
 			*(int*)((nint)vector + 8) = (int)first + (int)(capacity * 28u);
@@ -122,7 +122,7 @@ internal partial class Module1
 	/// taken over (the source is left an empty string) and the type copied. Returns the position
 	/// just past the last endpoint written.
 	/// </summary>
-	internal unsafe static ContactEndpointData* abu(ContactEndpointData* _First, ContactEndpointData* _Last, ContactEndpointData* _Ptr, std.EndpointAllocator* _Al)
+	internal unsafe static ContactEndpointData* UninitializedMoveEndpointRange(ContactEndpointData* _First, ContactEndpointData* _Last, ContactEndpointData* _Ptr, std.EndpointAllocator* _Al)
 	{
 		for (; _First != _Last; _First = (ContactEndpointData*)((nint)_First + 28))
 		{
@@ -136,7 +136,7 @@ internal partial class Module1
 	// The delegate holders are assigned as the Reset methods beside them do it: the handle is
 	// retargeted only when the delegate changes. A delegate owns nothing to dispose.
 
-	internal unsafe static void qq(msclr.CallStartHolder* holder, LyncPlugin.Calls.CallModule.LyncCallStart _new_ptr)
+	internal unsafe static void ResetCallStartHandler(msclr.CallStartHolder* holder, LyncPlugin.Calls.CallModule.LyncCallStart _new_ptr)
 	{
 		if ((object)GetCallStartHandler((CallStartRoot*)holder) != (object)_new_ptr)
 		{
@@ -144,7 +144,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void qf(msclr.ContactListResetHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactListReset _new_ptr)
+	internal unsafe static void ResetContactListResetHandler(msclr.ContactListResetHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactListReset _new_ptr)
 	{
 		if ((object)GetContactListResetHandler((ContactListResetRoot*)holder) != (object)_new_ptr)
 		{
@@ -152,7 +152,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void qa(msclr.ContactAddHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactAdd _new_ptr)
+	internal unsafe static void ResetContactAddHandler(msclr.ContactAddHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactAdd _new_ptr)
 	{
 		if ((object)GetContactAddHandler((ContactAddRoot*)holder) != (object)_new_ptr)
 		{
@@ -160,7 +160,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void pv(msclr.ContactUpdateHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactUpdate _new_ptr)
+	internal unsafe static void ResetContactUpdateHandler(msclr.ContactUpdateHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactUpdate _new_ptr)
 	{
 		if ((object)GetContactUpdateHandler((ContactUpdateRoot*)holder) != (object)_new_ptr)
 		{
@@ -168,7 +168,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void pq(msclr.ContactDeleteHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactDelete _new_ptr)
+	internal unsafe static void ResetContactDeleteHandler(msclr.ContactDeleteHolder* holder, LyncPlugin.Contacts.ContactsModule.ContactDelete _new_ptr)
 	{
 		if ((object)GetContactDeleteHandler((ContactDeleteRoot*)holder) != (object)_new_ptr)
 		{
@@ -176,7 +176,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ww(msclr.FatalErrorHolder* holder, LyncPlugin.Core.LyncInstance.LyncFatalError _new_ptr)
+	internal unsafe static void ResetFatalErrorHandler(msclr.FatalErrorHolder* holder, LyncPlugin.Core.LyncInstance.LyncFatalError _new_ptr)
 	{
 		if ((object)GetFatalErrorHandler((FatalErrorRoot*)holder) != (object)_new_ptr)
 		{
@@ -184,7 +184,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void rf(msclr.RegistrationChangeHolder* holder, LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange _new_ptr)
+	internal unsafe static void ResetRegistrationChangeHandler(msclr.RegistrationChangeHolder* holder, LyncPlugin.Core.LyncInstance.LyncRegistrationStateChange _new_ptr)
 	{
 		if ((object)GetRegistrationChangeHandler((RegistrationChangeRoot*)holder) != (object)_new_ptr)
 		{
@@ -192,7 +192,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void rv(msclr.LogHolder* holder, LyncPlugin.Logger.Log _new_ptr)
+	internal unsafe static void ResetLog(msclr.LogHolder* holder, LyncPlugin.Logger.Log _new_ptr)
 	{
 		if ((object)GetLog((LogRoot*)holder) != (object)_new_ptr)
 		{

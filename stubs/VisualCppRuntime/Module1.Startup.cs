@@ -16,57 +16,57 @@ internal partial class Module1
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
 	/// <summary>Native start-up was done for this process.</summary>
-	internal static bool ku;
+	internal static bool s_defaultDomainInitializedPerProcess;
 
 	/// <summary>Native start-up was done from DllMain.</summary>
-	internal static bool lb;
+	internal static bool s_defaultDomainInitializedNative;
 
 	/// <summary>The native part was initialized from its DLL.</summary>
-	internal static bool ks;
+	internal static bool s_defaultDomainInitializedNativeFromDll;
 
 	/// <summary>Native start-up ran here, so _cexit must run at the end.</summary>
-	internal static bool ky;
+	internal static bool s_defaultDomainRanNativeStartup;
 
 	/// <summary>How many application domains have the module loaded.</summary>
-	internal static int kv;
+	internal static int s_domainCount;
 
 	/// <summary>The process exit table: encoded begin and end, and its capacity in slots.</summary>
-	internal unsafe static delegate*<void>* ll;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
-	internal unsafe static delegate*<void>* lq;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
-	internal static uint lm;
+	internal static uint __exit_list_size;
 
 	/// <summary>The module is loaded by a process whose native start-up is its own.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool adl()
+	internal static bool HasPerProcess()
 	{
 		return __scrt_native_dllmain_reason == uint.MaxValue;
 	}
 
 	/// <summary>The module is loaded while its DllMain attaches.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool adm()
+	internal static bool HasNative()
 	{
 		return __scrt_native_dllmain_reason == 1u;
 	}
 
 	/// <summary>Initializes the default application domain: the process exit table.</summary>
-	internal static void adp()
+	internal static void InitializePerProcess()
 	{
 		s_isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
 		if (_initatexit_m() == 0)
 		{
 			throw new OutOfMemoryException();
 		}
-		ku = true;
+		s_defaultDomainInitializedPerProcess = true;
 	}
 
 	/// <summary>
 	/// The start-up stages, each under its own failure message: the default application domain
 	/// when native start-up is needed, the application domain exit table, the unload events.
 	/// </summary>
-	internal unsafe static void aed(LanguageSupport* languageSupport)
+	internal unsafe static void RunInitializationStages(LanguageSupport* languageSupport)
 	{
 		if (NeedsNativeInitialization())
 		{
@@ -78,26 +78,26 @@ internal partial class Module1
 	}
 
 	/// <summary>The last application domain is gone: the process-wide part is taken down.</summary>
-	internal unsafe static void aeg()
+	internal unsafe static void UninitializeInDefaultDomain()
 	{
 		UninitializeDefaultDomain(null);
 	}
 
 	/// <summary>Records the exit lock object in a handle.</summary>
-	internal unsafe static void aet(object value)
+	internal unsafe static void StoreExitLockHandle(object value)
 	{
 		s_exitLockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 	}
 
 	/// <summary>The exit lock object, or null when there is none.</summary>
-	internal static object aeu()
+	internal static object GetExitLock()
 	{
 		ValueType handle = GetExitLockHandle();
 		return handle == null ? null : ((GCHandle)handle).Target;
 	}
 
 	/// <summary>Frees the exit lock's handle.</summary>
-	internal unsafe static void aev()
+	internal unsafe static void FreeExitLockHandle()
 	{
 		ValueType handle = GetExitLockHandle();
 		if (handle != null)
@@ -110,11 +110,11 @@ internal partial class Module1
 	/// <summary>Runs the process exit table, the last entry first, and frees it.</summary>
 	internal unsafe static void _exit_callback()
 	{
-		if (ll != null)
+		if (__onexitbegin_m != null)
 		{
-			RunExitTable(ll, lq);
-			ll = null;
-			lq = null;
+			RunExitTable(__onexitbegin_m, __onexitend_m);
+			__onexitbegin_m = null;
+			__onexitend_m = null;
 		}
 	}
 
