@@ -152,7 +152,7 @@ namespace LyncPlugin
         {
             // Only the standalone path builds this line, and WriteLine discards it, so the format
             // only matters if local output is turned on.
-            string line = "" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " | " + type + " | ";
+            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " | " + type + " | ";
             // The tag field is padded with spaces to a fixed width of tagSize (25) so the message
             // column lines up, e.g. "Lync.Presence" becomes 13 letters plus 12 spaces.
             char[] chars = new string(' ', tagSize).ToCharArray();

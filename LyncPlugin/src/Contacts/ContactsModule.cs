@@ -36,30 +36,30 @@ namespace LyncPlugin.Contacts
             // notifications, so an entry added here is both fetched and watched.
             ContactInformationTypes = new List<ContactInformationType>
             {
-                (ContactInformationType)10,
-                (ContactInformationType)37,
-                (ContactInformationType)38,
-                (ContactInformationType)19,
-                (ContactInformationType)27
+                ContactInformationType.DisplayName,
+                ContactInformationType.FirstName,
+                ContactInformationType.LastName,
+                ContactInformationType.Photo,
+                ContactInformationType.ContactEndpoints
             };
             // Endpoint types missing from this map are skipped, so a contact whose only numbers
             // are of other types is not reported.
             AcceptableEndpointsMap = new Dictionary<ContactEndpointType, LyncContact.PhoneNumberType>
             {
                 {
-                    (ContactEndpointType)2,
+                    ContactEndpointType.HomePhone,
                     LyncContact.PhoneNumberType.Fixed
                 },
                 {
-                    (ContactEndpointType)1,
+                    ContactEndpointType.MobilePhone,
                     LyncContact.PhoneNumberType.Mobile
                 },
                 {
-                    (ContactEndpointType)0,
+                    ContactEndpointType.WorkPhone,
                     LyncContact.PhoneNumberType.Fixed
                 },
                 {
-                    (ContactEndpointType)3,
+                    ContactEndpointType.OtherPhone,
                     LyncContact.PhoneNumberType.Other
                 }
             };
@@ -178,7 +178,7 @@ namespace LyncPlugin.Contacts
             }
             try
             {
-                if (lyncClient.State != (ClientState)3)
+                if (lyncClient.State != ClientState.SignedIn)
                 {
                     Logger.Error(LOGGER_TAG, "Cannot load contacts since client not registered");
                     return new List<LyncContact>();
@@ -197,7 +197,7 @@ namespace LyncPlugin.Contacts
                 foreach (var grp in contactManager.Groups)
                 {
                     var grpType = grp.Type;
-                    if ((int)grpType == 3)
+                    if (grpType == GroupType.DistributionGroup)
                     {
                         var distributionGroup = (DistributionGroup)grp;
                         // The callback is empty because EndGetAllMembers is called at once and
@@ -238,9 +238,9 @@ namespace LyncPlugin.Contacts
                         Logger.Error(LOGGER_TAG, "Error: " + ex2.Message);
                     }
                 }
-                Logger.Debug("Lync.Contacts", "Loaded " + loadedContacts.Count + " contacts");
+                Logger.Debug(LOGGER_TAG, "Loaded " + loadedContacts.Count + " contacts");
                 ProcessLyncContacts(loadedContacts, ContactOp.LOAD);
-                Logger.Debug("Lync.Contacts", "Processed " + globalCache.Count() + " contacts");
+                Logger.Debug(LOGGER_TAG, "Processed " + globalCache.Count() + " contacts");
                 return globalCache.ListContacts();
             }
             finally
@@ -248,14 +248,14 @@ namespace LyncPlugin.Contacts
                 // Without a contact manager there is nothing to subscribe to yet; the next load does it.
                 if (!subscriptionEnabled && lyncClient.ContactManager != null)
                 {
-                    Logger.Debug("Lync.Contacts", "Subscribing contact events...");
+                    Logger.Debug(LOGGER_TAG, "Subscribing contact events...");
                     foreach (var group in lyncClient.ContactManager.Groups)
                     {
-                        Logger.Debug("Lync.Contacts", "Subscribing events for group: '" + group.Name + "' (" + group.Type + ")");
+                        Logger.Debug(LOGGER_TAG, "Subscribing events for group: '" + group.Name + "' (" + group.Type + ")");
                         group.ContactAdded += GroupContactAdded;
                         group.ContactRemoved += GroupContactRemoved;
                     }
-                    Logger.Debug("Lync.Contacts", "Subscribing GroupAdded/GroupRemoved events...");
+                    Logger.Debug(LOGGER_TAG, "Subscribing GroupAdded/GroupRemoved events...");
                     lyncClient.ContactManager.GroupAdded += GroupAdded;
                     lyncClient.ContactManager.GroupRemoved += GroupRemoved;
                     subscriptionEnabled = true;
@@ -281,27 +281,27 @@ namespace LyncPlugin.Contacts
             }
             catch (Exception ex)
             {
-                Logger.Error("Lync.Contacts", "Ignoring contact due to " + ex.Message);
+                Logger.Error(LOGGER_TAG, "Ignoring contact due to " + ex.Message);
                 return;
             }
             if (contactInfo == null)
             {
-                Logger.Error("Lync.Contacts", "Ignoring contact due to missing details");
+                Logger.Error(LOGGER_TAG, "Ignoring contact due to missing details");
                 return;
             }
-            Logger.Debug("Lync.Contacts", "Processing: \"" + contactInfo[(ContactInformationType)10] + "\" <" + contact.Uri + ">");
+            Logger.Debug(LOGGER_TAG, "Processing: \"" + contactInfo[ContactInformationType.DisplayName] + "\" <" + contact.Uri + ">");
             // Returns 0 when this cache has no entry, even though an id is now reserved for the
             // URI in the shared ids cache.
             var contactId = cache.FindContactId(contact.Uri);
             if (op == ContactOp.DELETE)
             {
-                if (contactId != 0u)
+                if (contactId != LyncContact.INVALID_ID)
                 {
-                    Logger.Debug("Lync.Contacts", "Unreferencing: " + contactId);
+                    Logger.Debug(LOGGER_TAG, "Unreferencing: " + contactId);
                     var deleted = cache.DeleteContact(contactId, contact.Uri);
                     if (deleted)
                     {
-                        Logger.Debug("Lync.Contacts", "Deleting: " + contactId);
+                        Logger.Debug(LOGGER_TAG, "Deleting: " + contactId);
                         if (ContactDeleted != null)
                             ContactDeleted(contactId);
                         return;
@@ -316,21 +316,21 @@ namespace LyncPlugin.Contacts
             // True when there is no number to match, so every contact with a usable endpoint
             // passes.
             var findNumberMatch = string.IsNullOrEmpty(numberMatch);
-            foreach (ContactEndpoint item in (List<object>)contactInfo[(ContactInformationType)27])
+            foreach (ContactEndpoint item in (List<object>)contactInfo[ContactInformationType.ContactEndpoints])
             {
                 LyncContact.PhoneNumberType type;
                 if (!AcceptableEndpointsMap.TryGetValue(item.Type, out type))
                 {
-                    Logger.Trace("Lync.Contacts", "Skipping '" + item.Type + "' endpoint: " + item.Uri + " (type not acceptable)");
+                    Logger.Trace(LOGGER_TAG, "Skipping '" + item.Type + "' endpoint: " + item.Uri + " (type not acceptable)");
                     continue;
                 }
                 var phoneNumber = PhoneNumber.GetPhoneNumber(item.Uri);
                 if (!PhoneNumber.IsValidPhoneNumber(phoneNumber))
                 {
-                    Logger.Trace("Lync.Contacts", "Skipping '" + item.Type + "' endpoint: " + item.Uri + " (not a phone number)");
+                    Logger.Trace(LOGGER_TAG, "Skipping '" + item.Type + "' endpoint: " + item.Uri + " (not a phone number)");
                     continue;
                 }
-                Logger.Trace("Lync.Contacts", "Processing '" + op + "' over endpoint: " + item.Uri + " ('" + item.Type + "')");
+                Logger.Trace(LOGGER_TAG, "Processing '" + op + "' over endpoint: " + item.Uri + " ('" + item.Type + "')");
                 processedContact.Endpoints.Add(new LyncContact.Endpoint(phoneNumber, type));
                 if (findNumberMatch)
                 {
@@ -360,29 +360,29 @@ namespace LyncPlugin.Contacts
             // A forced match that found no number drops the contact even if it has endpoints.
             if (!findNumberMatch && op == ContactOp.SEARCH)
             {
-                Logger.Debug("Lync.Contacts", "No endpoints matched search term");
+                Logger.Debug(LOGGER_TAG, "No endpoints matched search term");
             }
             else if (!processedContact.Endpoints.Any())
             {
-                Logger.Debug("Lync.Contacts", "Processed contact has no supported endpoints");
+                Logger.Debug(LOGGER_TAG, "Processed contact has no supported endpoints");
             }
             else
             {
-                processedContact.DisplayName = contactInfo[(ContactInformationType)10] as string;
-                processedContact.FirstName = contactInfo[(ContactInformationType)37] as string;
-                processedContact.LastName = contactInfo[(ContactInformationType)38] as string;
+                processedContact.DisplayName = contactInfo[ContactInformationType.DisplayName] as string;
+                processedContact.FirstName = contactInfo[ContactInformationType.FirstName] as string;
+                processedContact.LastName = contactInfo[ContactInformationType.LastName] as string;
                 Stream stream = null;
                 try
                 {
-                    stream = contactInfo[(ContactInformationType)19] as Stream;
+                    stream = contactInfo[ContactInformationType.Photo] as Stream;
                     if (stream == null)
                     {
-                        Logger.Trace("Lync.Contacts", "Contact Photo stream is Null.");
+                        Logger.Trace(LOGGER_TAG, "Contact Photo stream is Null.");
                     }
                 }
                 catch (Exception ex2)
                 {
-                    Logger.Warn("Lync.Contacts", "Contact Photo not available: " + ex2.Message);
+                    Logger.Warn(LOGGER_TAG, "Contact Photo not available: " + ex2.Message);
                 }
                 if (stream != null)
                 {
@@ -393,37 +393,37 @@ namespace LyncPlugin.Contacts
                 switch (op)
                 {
                     case ContactOp.LOAD:
-                        if (contactId == 0u)
+                        if (contactId == LyncContact.INVALID_ID)
                         {
                             contactId = cache.SaveContact(processedContact, contact.Uri);
-                            Logger.Debug("Lync.Contacts", "Loading: " + processedContact);
+                            Logger.Debug(LOGGER_TAG, "Loading: " + processedContact);
                         }
                         break;
                     case ContactOp.ADD:
-                        if (contactId == 0u)
+                        if (contactId == LyncContact.INVALID_ID)
                         {
                             contactId = cache.SaveContact(processedContact, contact.Uri);
-                            Logger.Debug("Lync.Contacts", "Adding: " + processedContact);
+                            Logger.Debug(LOGGER_TAG, "Adding: " + processedContact);
                             if (ContactAdded != null)
                                 ContactAdded(contactId);
                         }
                         else
                         {
-                            Logger.Debug("Lync.Contacts", "Referencing: " + processedContact);
+                            Logger.Debug(LOGGER_TAG, "Referencing: " + processedContact);
                         }
                         break;
                     case ContactOp.UPDATE:
-                        bool isNewContact = contactId == 0u;
+                        bool isNewContact = contactId == LyncContact.INVALID_ID;
                         contactId = cache.SaveContact(processedContact, contact.Uri);
                         if (isNewContact)
                         {
-                            Logger.Debug("Lync.Contacts", "Adding unknown contact: " + processedContact);
+                            Logger.Debug(LOGGER_TAG, "Adding unknown contact: " + processedContact);
                             if (ContactAdded != null)
                                 ContactAdded(contactId);
                         }
                         else
                         {
-                            Logger.Debug("Lync.Contacts", "Updating: " + processedContact);
+                            Logger.Debug(LOGGER_TAG, "Updating: " + processedContact);
                             if (ContactUpdated != null)
                                 ContactUpdated(contactId);
                         }
@@ -432,7 +432,7 @@ namespace LyncPlugin.Contacts
                         // Search results are cached apart from the list but get the same ids
                         // through the shared ids cache.
                         processedContact.Id = cache.SaveContact(processedContact, contact.Uri);
-                        Logger.Debug("Lync.Contacts", "Found: " + processedContact);
+                        Logger.Debug(LOGGER_TAG, "Found: " + processedContact);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException("op", op, null);
@@ -474,7 +474,7 @@ namespace LyncPlugin.Contacts
             {
                 return;
             }
-            Logger.Debug("Lync.Contacts", "Contact added: " + e.Contact.Uri);
+            Logger.Debug(LOGGER_TAG, "Contact added: " + e.Contact.Uri);
             e.Contact.ContactInformationChanged -= ContactChanged;
             e.Contact.ContactInformationChanged += ContactChanged;
             ProcessLyncContact(e.Contact, ContactOp.ADD);
@@ -486,7 +486,7 @@ namespace LyncPlugin.Contacts
             {
                 return;
             }
-            Logger.Debug("Lync.Contacts", "Contact deleted: " + e.Contact.Uri);
+            Logger.Debug(LOGGER_TAG, "Contact deleted: " + e.Contact.Uri);
             e.Contact.ContactInformationChanged -= ContactChanged;
             ProcessLyncContact(e.Contact, ContactOp.DELETE);
         }
@@ -504,7 +504,7 @@ namespace LyncPlugin.Contacts
             if (result.Any())
             {
                 Contact contact = (Contact)sender;
-                Logger.Trace("Lync.Contacts", "Contact updated: <" + contact.Uri + "> (" + string.Join(",", result) + ")");
+                Logger.Trace(LOGGER_TAG, "Contact updated: <" + contact.Uri + "> (" + string.Join(",", result) + ")");
                 ProcessLyncContact(contact, ContactOp.UPDATE);
             }
         }
@@ -513,12 +513,12 @@ namespace LyncPlugin.Contacts
         {
             // A phone match asks for at most 2 results per provider and requires an endpoint to
             // match the number.
-            return SearchContacts(number, 2u, (SearchOptions)2, forceMatch: true);
+            return SearchContacts(number, 2u, SearchOptions.ContactsOnly, forceMatch: true);
         }
 
         public List<LyncContact> SearchContacts(string query)
         {
-            return SearchContacts(query, 50u, (SearchOptions)0);
+            return SearchContacts(query, 50u, SearchOptions.Default);
         }
 
         private List<LyncContact> SearchContacts(string query, uint numResults, SearchOptions options, bool forceMatch = false)
@@ -526,52 +526,52 @@ namespace LyncPlugin.Contacts
             // Results from an earlier search are dropped even when this search returns early.
             searchCache.Reset();
             var results = new List<Contact>();
-            Logger.Debug("Lync.Contacts", "Searching");
+            Logger.Debug(LOGGER_TAG, "Searching");
             var lyncClient = GetLyncClient();
             if (lyncClient == null)
             {
-                Logger.Error("Lync.Contacts", "Cannot search contacts since client not running");
+                Logger.Error(LOGGER_TAG, "Cannot search contacts since client not running");
                 return new List<LyncContact>();
             }
-            if (lyncClient.State != (ClientState)3)
+            if (lyncClient.State != ClientState.SignedIn)
             {
-                Logger.Error("Lync.Contacts", "Cannot search contacts since client not registered");
+                Logger.Error(LOGGER_TAG, "Cannot search contacts since client not registered");
                 return new List<LyncContact>();
             }
             var contactManager = lyncClient.ContactManager;
             if (contactManager == null)
             {
-                Logger.Error("Lync.Contacts", "Cannot search contacts since contact manager is not available");
+                Logger.Error(LOGGER_TAG, "Cannot search contacts since contact manager is not available");
                 return new List<LyncContact>();
             }
             if (activeSearchProviders == null)
             {
                 activeSearchProviders = LoadSearchProviders(lyncClient);
-                Logger.Debug("Lync.Contacts", "Loaded " + activeSearchProviders.Count + " search provider(s)...");
+                Logger.Debug(LOGGER_TAG, "Loaded " + activeSearchProviders.Count + " search provider(s)...");
             }
             object[] state = new object[] { contactManager, query };
             foreach (var provider in activeSearchProviders)
             {
-                Logger.Trace("Lync.Contacts", "Searching on: " + provider);
+                Logger.Trace(LOGGER_TAG, "Searching on: " + provider);
                 try
                 {
-                    // The casts to -1 set all bits, so every field is searched. EndSearch blocks,
+                    // AllFields sets all bits, so every field is searched. EndSearch blocks,
                     // so providers are queried one after another.
-                    var res = contactManager.BeginSearch(query, provider, unchecked((SearchFields)(-1)), options, numResults, delegate
+                    var res = contactManager.BeginSearch(query, provider, SearchFields.AllFields, options, numResults, delegate
                     {
                     }, state);
                     var search = contactManager.EndSearch(res);
-                    Logger.Debug("Lync.Contacts", "Results found on " + provider + ": " + search.Contacts.Count);
+                    Logger.Debug(LOGGER_TAG, "Results found on " + provider + ": " + search.Contacts.Count);
                     results.AddRange(search.Contacts);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("Lync.Contacts", "Error: " + ex.Message);
+                    Logger.Error(LOGGER_TAG, "Error: " + ex.Message);
                 }
             }
-            Logger.Debug("Lync.Contacts", "Search return: " + results.Count);
+            Logger.Debug(LOGGER_TAG, "Search return: " + results.Count);
             ProcessLyncContacts(results, ContactOp.SEARCH, forceMatch ? query : null);
-            Logger.Debug("Lync.Contacts", "Processed " + searchCache.Count() + " contacts");
+            Logger.Debug(LOGGER_TAG, "Processed " + searchCache.Count() + " contacts");
             return searchCache.ListContacts();
         }
 
@@ -584,43 +584,43 @@ namespace LyncPlugin.Contacts
             if (lyncClient.SignInConfiguration.SignedInFromIntranet)
             {
                 var res = new List<SearchProviders>();
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)1) == (SearchProviderStatusType)2)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.ExchangeService) == SearchProviderStatusType.SyncSucceeded)
                 {
-                    res.Add((SearchProviders)1);
+                    res.Add(SearchProviders.ExchangeService);
                 }
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)65535) == (SearchProviderStatusType)2)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.Expert) == SearchProviderStatusType.SyncSucceeded)
                 {
-                    res.Add((SearchProviders)65535);
+                    res.Add(SearchProviders.Expert);
                 }
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)2) == (SearchProviderStatusType)2)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.GlobalAddressList) == SearchProviderStatusType.SyncSucceeded)
                 {
-                    res.Add((SearchProviders)2);
+                    res.Add(SearchProviders.GlobalAddressList);
                 }
-                res.Add((SearchProviders)0);
-                res.Add((SearchProviders)8);
-                res.Add((SearchProviders)5);
-                res.Add((SearchProviders)4);
+                res.Add(SearchProviders.Default);
+                res.Add(SearchProviders.OtherContacts);
+                res.Add(SearchProviders.PersonalContacts);
+                res.Add(SearchProviders.WindowsAddressBook);
                 return res;
             }
             else
             {
                 var res = new List<SearchProviders>();
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)1) == (SearchProviderStatusType)4)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.ExchangeService) == SearchProviderStatusType.SyncSucceededForExternalOnly)
                 {
-                    res.Add((SearchProviders)1);
+                    res.Add(SearchProviders.ExchangeService);
                 }
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)65535) == (SearchProviderStatusType)4)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.Expert) == SearchProviderStatusType.SyncSucceededForExternalOnly)
                 {
-                    res.Add((SearchProviders)65535);
+                    res.Add(SearchProviders.Expert);
                 }
-                if (lyncClient.ContactManager.GetSearchProviderStatus((SearchProviders)2) == (SearchProviderStatusType)4)
+                if (lyncClient.ContactManager.GetSearchProviderStatus(SearchProviders.GlobalAddressList) == SearchProviderStatusType.SyncSucceededForExternalOnly)
                 {
-                    res.Add((SearchProviders)2);
+                    res.Add(SearchProviders.GlobalAddressList);
                 }
-                res.Add((SearchProviders)0);
-                res.Add((SearchProviders)8);
-                res.Add((SearchProviders)5);
-                res.Add((SearchProviders)4);
+                res.Add(SearchProviders.Default);
+                res.Add(SearchProviders.OtherContacts);
+                res.Add(SearchProviders.PersonalContacts);
+                res.Add(SearchProviders.WindowsAddressBook);
                 return res;
             }
         }

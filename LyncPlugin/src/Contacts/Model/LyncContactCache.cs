@@ -72,7 +72,7 @@ namespace LyncPlugin.Contacts.Model
         {
             var contactId = m_idsCache.GetPersistentId(contactUri);
             if (!contacts.ContainsKey(contactId))
-                return 0;
+                return LyncContact.INVALID_ID;
             return contactId;
         }
 
