@@ -49,7 +49,7 @@ internal partial class Module1
 		ReleaseContactsModule(_this);
 		ReleasePresenceModule(_this);
 		LyncPlugin.Core.LyncInstance instance = GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8));
-		if ((object)instance != null)
+		if (instance != null)
 		{
 			instance.LyncRegistrationStateChanged -= GetRegistrationChangeHandler((RegistrationChangeRoot*)((nint)_this + 12));
 			instance.LyncFatalErrorOccurred -= GetFatalErrorHandler((FatalErrorRoot*)((nint)_this + 16));

@@ -145,7 +145,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static char* wmemmove(char* _S1, char* _S2, uint _N)
 	{
-		return (char*)memmove((void*)_S1, (void*)_S2, _N << 1);
+		return (char*)memmove(_S1, _S2, _N << 1);
 	}
 
 	internal unsafe static void* @new(uint _Size, void* _Where)
@@ -190,7 +190,7 @@ internal partial class Module1
 		}
 		else
 		{
-			result = (char*)memmove((void*)_First1, (void*)_First2, _Count << 1);
+			result = (char*)memmove(_First1, _First2, _Count << 1);
 		}
 		return result;
 	}
@@ -209,7 +209,7 @@ internal partial class Module1
 		}
 		else
 		{
-			result = (sbyte*)memmove((void*)_First1, (void*)_First2, _Count);
+			result = (sbyte*)memmove(_First1, _First2, _Count);
 		}
 		return result;
 	}
@@ -221,13 +221,13 @@ internal partial class Module1
 
 	internal unsafe static void DestroyExceptionPtr(std.exception_ptr* exceptionPtr)
 	{
-		__ExceptionPtrDestroy((void*)exceptionPtr);
+		__ExceptionPtrDestroy(exceptionPtr);
 	}
 
 	[SpecialName]
 	internal unsafe static std.exception_ptr* AssignExceptionPtr(std.exception_ptr* exceptionPtr, std.exception_ptr* _Rhs)
 	{
-		__ExceptionPtrCopy((void*)exceptionPtr, (void*)_Rhs);
+		__ExceptionPtrCopy(exceptionPtr, _Rhs);
 		return exceptionPtr;
 	}
 
@@ -277,34 +277,34 @@ internal partial class Module1
 			ThrowBadArrayLength();
 		}
 		void* result;
-		uint num = _Count * _Sz;
+		uint size = _Count * _Sz;
 		// The 4096-byte threshold must match the one in DeallocateElements exactly. If only one
 		// side changes, an aligned pointer gets passed straight to delete, or a plain pointer is
 		// treated as carrying a hidden header.
-		if (_Try_aligned_allocation && 4096u <= num)
+		if (_Try_aligned_allocation && 4096u <= size)
 		{
 			// The 35 extra bytes are 31 bytes of worst-case slack to reach a 32-byte boundary,
 			// plus 4 bytes to store the original pointer just below the aligned one. If the
-			// addition wraps, the sum is no larger than num, and that case is rejected.
-			uint num2 = num + 35u;
-			if (num2 <= num)
+			// addition wraps, the sum is no larger than size, and that case is rejected.
+			uint paddedSize = size + 35u;
+			if (paddedSize <= size)
 			{
 				ThrowBadArrayLength();
 			}
-			uint num3 = (uint)@new(num2);
-			if (num3 == 0u)
+			uint rawBlock = (uint)@new(paddedSize);
+			if (rawBlock == 0u)
 			{
 				_invalid_parameter_noinfo_noreturn();
 			}
 			// Adding 35 and masking off the low five bits always lands on a 32-byte boundary at
 			// least 4 bytes past the raw pointer. For example, a raw pointer of 0x1000 gives
 			// (0x1023 & ~31) = 0x1020, which leaves room for the header at 0x101C.
-			result = (void*)((num3 + 35u) & 4294967264u);
-			*(int*)((nint)result - 4) = (int)num3;
+			result = (void*)((rawBlock + 35u) & 4294967264u);
+			*(int*)((nint)result - 4) = (int)rawBlock;
 		}
 		else
 		{
-			result = @new(num);
+			result = @new(size);
 			if (result == null)
 			{
 				_invalid_parameter_noinfo_noreturn();
@@ -335,24 +335,24 @@ internal partial class Module1
 			}
 			// This is the raw block address saved by AllocateElements. It must lie below the
 			// aligned pointer.
-			uint num = (uint)(*(int*)((nint)_Ptr - 4));
-			if (!(num < (nuint)_Ptr))
+			uint rawBlock = (uint)(*(int*)((nint)_Ptr - 4));
+			if (!(rawBlock < (nuint)_Ptr))
 			{
 				_invalid_parameter_noinfo_noreturn();
 			}
 			// The gap between the aligned pointer and the raw start must be between 4 and 35
 			// bytes. Those are the smallest and largest offsets the aligned path can produce.
-			uint num2 = (uint)(int)((nint)_Ptr - (int)num);
-			if (4u > num2)
+			uint gap = (uint)(int)((nint)_Ptr - (int)rawBlock);
+			if (4u > gap)
 			{
 				_invalid_parameter_noinfo_noreturn();
 			}
-			if (num2 > 35u)
+			if (gap > 35u)
 			{
 				_invalid_parameter_noinfo_noreturn();
 			}
 			// Frees the raw block, not the aligned address handed to the caller.
-			_Ptr = (void*)num;
+			_Ptr = (void*)rawBlock;
 		}
 		delete(_Ptr);
 	}
@@ -399,7 +399,7 @@ internal partial class Module1
 		if (ptr != null)
 		{
 			DestroyTranslatedContactData(ptr);
-			delete((void*)ptr, 100u);
+			delete(ptr, 100u);
 		}
 	}
 
@@ -411,9 +411,9 @@ internal partial class Module1
 		DestroyTranslatedContactData(data);
 		if ((flags & 1) != 0)
 		{
-			delete((void*)data, 100u);
+			delete(data, 100u);
 		}
-		return (void*)data;
+		return data;
 	}
 
 	/// <summary>
@@ -453,7 +453,7 @@ internal partial class Module1
 	internal unsafe static void EnableCallInterception(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 20);
-		if ((object)GetCallModule((CallModuleRoot*)ptr) == null)
+		if (GetCallModule((CallModuleRoot*)ptr) == null)
 		{
 			LyncPlugin.Calls.CallModule _new_ptr = new LyncPlugin.Calls.CallModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
 			ResetCallModule((msclr.CallModuleHolder*)ptr, _new_ptr);
@@ -472,7 +472,7 @@ internal partial class Module1
 	internal unsafe static void DisableCallInterception(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 20);
-		if ((object)GetCallModule((CallModuleRoot*)ptr) != null)
+		if (GetCallModule((CallModuleRoot*)ptr) != null)
 		{
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 24);
 			LyncPlugin.Calls.CallModule.LyncCallStart t = GetCallStartHandler((CallStartRoot*)ptr2);
@@ -511,7 +511,7 @@ internal partial class Module1
 		{
 			EnsureContactsModule(_this);
 			LyncPlugin.Contacts.Model.LyncContact contact = GetContactsModule((ContactsModuleRoot*)((nint)_this + 28)).GetContact(id);
-			if ((object)contact == null)
+			if (contact == null)
 			{
 				ptr = null;
 			}
@@ -552,7 +552,7 @@ internal partial class Module1
 				{
 					if (!flag)
 					{
-						delete((void*)ptr2, 4u);
+						delete(ptr2, 4u);
 					}
 				}
 				// TranslateContact fills the new contact from the managed contact. It runs after
@@ -640,7 +640,7 @@ internal partial class Module1
 	internal unsafe static void EnsureContactsModule(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 28);
-		if ((object)GetContactsModule((ContactsModuleRoot*)ptr) == null)
+		if (GetContactsModule((ContactsModuleRoot*)ptr) == null)
 		{
 			LyncPlugin.Contacts.ContactsModule _new_ptr = new LyncPlugin.Contacts.ContactsModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
 			ResetContactsModule((msclr.ContactsModuleHolder*)ptr, _new_ptr);
@@ -675,7 +675,7 @@ internal partial class Module1
 	internal unsafe static void ReleaseContactsModule(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 28);
-		if ((object)GetContactsModule((ContactsModuleRoot*)ptr) != null)
+		if (GetContactsModule((ContactsModuleRoot*)ptr) != null)
 		{
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 32);
 			LyncPlugin.Contacts.ContactsModule.ContactListReset t = GetContactListResetHandler((ContactListResetRoot*)ptr2);
@@ -704,7 +704,7 @@ internal partial class Module1
 	internal unsafe static void EnsurePresenceModule(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 48);
-		if ((object)GetPresenceModule((PresenceModuleRoot*)ptr) == null)
+		if (GetPresenceModule((PresenceModuleRoot*)ptr) == null)
 		{
 			LyncPlugin.Presence.PresenceModule _new_ptr = new LyncPlugin.Presence.PresenceModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
 			ResetPresenceModule((msclr.PresenceModuleHolder*)ptr, _new_ptr);
@@ -714,7 +714,7 @@ internal partial class Module1
 	internal unsafe static void ReleasePresenceModule(LyncWrapperPrivate* _this)
 	{
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 48);
-		if ((object)GetPresenceModule((PresenceModuleRoot*)ptr) != null)
+		if (GetPresenceModule((PresenceModuleRoot*)ptr) != null)
 		{
 			ResetPresenceModule((msclr.PresenceModuleHolder*)ptr, null);
 		}
@@ -754,7 +754,7 @@ internal partial class Module1
 		{
 			if (!flag)
 			{
-				delete((void*)ptr, 52u);
+				delete(ptr, 52u);
 			}
 		}
 		*(LyncWrapperPrivate**)((nint)_this + 16) = ptr2;
@@ -771,7 +771,7 @@ internal partial class Module1
 		if (ptr != null)
 		{
 			DestroyLyncWrapperPrivate(ptr);
-			delete((void*)ptr, 52u);
+			delete(ptr, 52u);
 		}
 	}
 
@@ -784,9 +784,9 @@ internal partial class Module1
 		DestroyLyncWrapperPrivate(_this);
 		if ((flags & 1) != 0)
 		{
-			delete((void*)_this, 52u);
+			delete(_this, 52u);
 		}
-		return (void*)_this;
+		return _this;
 	}
 
 	/// <summary>
@@ -858,7 +858,7 @@ internal partial class Module1
 		if (contact != null)
 		{
 			DestroyTranslatedContact(contact);
-			delete((void*)contact, 4u);
+			delete(contact, 4u);
 		}
 	}
 
@@ -870,9 +870,9 @@ internal partial class Module1
 		DestroyTranslatedContact(contact);
 		if ((flags & 1) != 0)
 		{
-			delete((void*)contact, 4u);
+			delete(contact, 4u);
 		}
-		return (void*)contact;
+		return contact;
 	}
 
 	/// <summary>
@@ -894,18 +894,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ResetPresenceModule(msclr.PresenceModuleHolder* holder, LyncPlugin.Presence.PresenceModule _new_ptr)
 	{
-		if ((object)GetPresenceModule((PresenceModuleRoot*)holder) != (object)_new_ptr)
+		if (GetPresenceModule((PresenceModuleRoot*)holder) != _new_ptr)
 		{
-			int num;
-			if ((object)GetPresenceModule((PresenceModuleRoot*)holder) == null)
-			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			if (num != 0)
+			if (GetPresenceModule((PresenceModuleRoot*)holder) != null)
 			{
 				IDisposable disposable = GetPresenceModule((PresenceModuleRoot*)holder);
 				if (disposable != null)
@@ -1020,18 +1011,9 @@ internal partial class Module1
 
 	internal unsafe static void ResetContactsModule(msclr.ContactsModuleHolder* holder, LyncPlugin.Contacts.ContactsModule _new_ptr)
 	{
-		if ((object)GetContactsModule((ContactsModuleRoot*)holder) != (object)_new_ptr)
+		if (GetContactsModule((ContactsModuleRoot*)holder) != _new_ptr)
 		{
-			int num;
-			if ((object)GetContactsModule((ContactsModuleRoot*)holder) == null)
-			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			if (num != 0)
+			if (GetContactsModule((ContactsModuleRoot*)holder) != null)
 			{
 				IDisposable disposable = GetContactsModule((ContactsModuleRoot*)holder);
 				if (disposable != null)
@@ -1086,18 +1068,9 @@ internal partial class Module1
 
 	internal unsafe static void ResetCallModule(msclr.CallModuleHolder* holder, LyncPlugin.Calls.CallModule _new_ptr)
 	{
-		if ((object)GetCallModule((CallModuleRoot*)holder) != (object)_new_ptr)
+		if (GetCallModule((CallModuleRoot*)holder) != _new_ptr)
 		{
-			int num;
-			if ((object)GetCallModule((CallModuleRoot*)holder) == null)
-			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			if (num != 0)
+			if (GetCallModule((CallModuleRoot*)holder) != null)
 			{
 				IDisposable disposable = GetCallModule((CallModuleRoot*)holder);
 				if (disposable != null)
@@ -1173,18 +1146,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ResetLyncInstance(msclr.LyncInstanceHolder* holder, LyncPlugin.Core.LyncInstance _new_ptr)
 	{
-		if ((object)GetLyncInstance((LyncInstanceRoot*)holder) != (object)_new_ptr)
+		if (GetLyncInstance((LyncInstanceRoot*)holder) != _new_ptr)
 		{
-			int num;
-			if ((object)GetLyncInstance((LyncInstanceRoot*)holder) == null)
-			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			if (num != 0)
+			if (GetLyncInstance((LyncInstanceRoot*)holder) != null)
 			{
 				IDisposable disposable = GetLyncInstance((LyncInstanceRoot*)holder);
 				if (disposable != null)
@@ -1225,20 +1189,11 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ResetListenerRef(msclr.ListenerRefHolder* holder, LyncListenerRef _new_ptr)
 	{
-		if ((object)GetListenerRef((ListenerRefRoot*)holder) != (object)_new_ptr)
+		if (GetListenerRef((ListenerRefRoot*)holder) != _new_ptr)
 		{
-			int num;
-			if (GetListenerRef((ListenerRefRoot*)holder) == null)
+			if (GetListenerRef((ListenerRefRoot*)holder) != null)
 			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			if (num != 0)
-			{
-				IDisposable disposable = (object)GetListenerRef((ListenerRefRoot*)holder) as IDisposable;
+				IDisposable disposable = GetListenerRef((ListenerRefRoot*)holder) as IDisposable;
 				if (disposable != null)
 				{
 					disposable.Dispose();
@@ -1422,7 +1377,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasPresenceModule(msclr.PresenceModuleHolder* holder)
 	{
-		return (object)GetPresenceModule((PresenceModuleRoot*)holder) != null;
+		return GetPresenceModule((PresenceModuleRoot*)holder) != null;
 	}
 
 	internal unsafe static msclr.PresenceModuleHolder* ReplacePresenceModule(msclr.PresenceModuleHolder* holder, LyncPlugin.Presence.PresenceModule _right)
@@ -1647,7 +1602,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasContactsModule(msclr.ContactsModuleHolder* holder)
 	{
-		return (object)GetContactsModule((ContactsModuleRoot*)holder) != null;
+		return GetContactsModule((ContactsModuleRoot*)holder) != null;
 	}
 
 	internal unsafe static msclr.ContactsModuleHolder* ReplaceContactsModule(msclr.ContactsModuleHolder* holder, LyncPlugin.Contacts.ContactsModule _right)
@@ -1737,7 +1692,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasCallModule(msclr.CallModuleHolder* holder)
 	{
-		return (object)GetCallModule((CallModuleRoot*)holder) != null;
+		return GetCallModule((CallModuleRoot*)holder) != null;
 	}
 
 	internal unsafe static msclr.CallModuleHolder* ReplaceCallModule(msclr.CallModuleHolder* holder, LyncPlugin.Calls.CallModule _right)
@@ -1863,7 +1818,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasLyncInstance(msclr.LyncInstanceHolder* holder)
 	{
-		return (object)GetLyncInstance((LyncInstanceRoot*)holder) != null;
+		return GetLyncInstance((LyncInstanceRoot*)holder) != null;
 	}
 
 	internal unsafe static msclr.LyncInstanceHolder* ReplaceLyncInstance(msclr.LyncInstanceHolder* holder, LyncPlugin.Core.LyncInstance _right)
@@ -2180,7 +2135,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateEndpoints(std.EndpointAllocator* allocator, ContactEndpointData* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 28u);
+		DeallocateElements(_Ptr, _Count, 28u);
 	}
 
 	internal unsafe static ContactEndpointData* AllocateEndpoints(std.EndpointAllocator* allocator, uint _Count)
@@ -2229,7 +2184,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateWideChars(std.WideCharAllocator* allocator, char* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 2u);
+		DeallocateElements(_Ptr, _Count, 2u);
 	}
 
 	internal unsafe static uint* WideStringCapacityPtr(std.WideStringPair* pair)
@@ -2274,7 +2229,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateChars(std.CharAllocator* allocator, sbyte* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 1u);
+		DeallocateElements(_Ptr, _Count, 1u);
 	}
 
 	internal unsafe static uint* NarrowStringCapacityPtr(std.NarrowStringPair* pair)
@@ -2374,7 +2329,7 @@ internal partial class Module1
 			uint count = (uint)(*(int*)((nint)_Right + 16) + 1);
 			if (count != 0u)
 			{
-				memmove((void*)text, (void*)_Right, count << 1);
+				memmove(text, _Right, count << 1);
 			}
 		}
 		else
@@ -2475,7 +2430,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateEndpointsWrap(std.EndpointWrapAllocator* allocator, ContactEndpointData* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 28u);
+		DeallocateElements(_Ptr, _Count, 28u);
 	}
 
 	internal unsafe static std.WideStringVal* WideTraitsVal(std.WideTraitsPair* pair)
@@ -2557,7 +2512,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateWideCharsWrap(std.WideCharWrapAllocator* allocator, char* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 2u);
+		DeallocateElements(_Ptr, _Count, 2u);
 	}
 
 	[SpecialName]
@@ -2568,7 +2523,7 @@ internal partial class Module1
 
 	internal unsafe static void DeallocateCharsWrap(std.CharWrapAllocator* allocator, sbyte* _Ptr, uint _Count)
 	{
-		DeallocateElements((void*)_Ptr, _Count, 1u);
+		DeallocateElements(_Ptr, _Count, 1u);
 	}
 
 	[SpecialName]
@@ -2747,7 +2702,7 @@ internal partial class Module1
 	internal unsafe static sbyte* CopyCharRange(std.CharVector* vector, sbyte* _First, sbyte* _Last, sbyte* _Ptr)
 	{
 		uint count = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Ptr, (void*)_First, count);
+		memmove(_Ptr, _First, count);
 		return (sbyte*)((int)count + (nint)_Ptr);
 	}
 
@@ -2932,7 +2887,7 @@ internal partial class Module1
 	internal unsafe static sbyte* UninitializedCopyChars(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.CharAllocator* _Al)
 	{
 		uint count = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, count);
+		memmove(_Dest, _First, count);
 		return (sbyte*)((int)count + (nint)_Dest);
 	}
 
@@ -3011,7 +2966,7 @@ internal partial class Module1
 	internal unsafe static sbyte* CopyCharsToUninitialized(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.CharAllocator* _Al)
 	{
 		uint count = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, count);
+		memmove(_Dest, _First, count);
 		return (sbyte*)((int)count + (nint)_Dest);
 	}
 
@@ -3050,14 +3005,14 @@ internal partial class Module1
 	internal unsafe static sbyte* CopyCharsTagged(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.CharAllocator* __unnamed003, std._Really_trivial_ptr_iterator_tag __unnamed004, std.GeneralPtrIteratorTag __unnamed005)
 	{
 		uint count = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, count);
+		memmove(_Dest, _First, count);
 		return (sbyte*)((int)count + (nint)_Dest);
 	}
 
 	internal unsafe static sbyte* CopyCharsMemmove(sbyte* _First, sbyte* _Last, sbyte* _Dest)
 	{
 		uint count = (uint)(int)((nint)_Last - (nint)_First);
-		memmove((void*)_Dest, (void*)_First, count);
+		memmove(_Dest, _First, count);
 		return (sbyte*)((int)count + (nint)_Dest);
 	}
 
@@ -3098,16 +3053,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		int num;
-		if (__scrt_native_dllmain_reason > 1u)
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return __scrt_native_dllmain_reason > 1u;
 	}
 
 	[SecuritySafeCritical]
@@ -3126,16 +3072,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsNativeInitialization()
 	{
-		int num;
-		if (HasPerProcess() && !s_defaultDomainInitializedPerProcess || HasNative() && !s_defaultDomainInitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized)
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return HasPerProcess() && !s_defaultDomainInitializedPerProcess || HasNative() && !s_defaultDomainInitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -3416,16 +3353,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsExitLockInitialized()
 	{
-		int num;
-		if (GetExitLock() == null)
-		{
-			num = 0;
-		}
-		else
-		{
-			num = 1;
-		}
-		return num != 0;
+		return GetExitLock() != null;
 	}
 
 	/// <summary>
@@ -3524,81 +3452,80 @@ internal partial class Module1
 	internal unsafe static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
 	{
 		int result = -1;
-		delegate*<void> result2 = null;
-		bool num = true;
+		delegate*<void> added = null;
 		if (func == null)
 		{
 			return result;
 		}
-		if (TryEnterExitLock() == num)
+		if (TryEnterExitLock())
 		{
 			try
 			{
 				try
 				{
-					delegate*<void>* ptr = (delegate*<void>*)DecodePointer((void*)*__ponexitbegin_e);
-					delegate*<void>* ptr2 = (delegate*<void>*)DecodePointer((void*)*__ponexitend_e);
-					// num2 is the used size in bytes. Each slot is 4 bytes, so num2 >> 2 is the
+					delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+					delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+					// usedBytes is the used size. Each slot is 4 bytes, so usedBytes >> 2 is the
 					// number of stored callbacks.
-					int num2 = (int)((nint)ptr2 - (nint)ptr);
+					int usedBytes = (int)((nint)end - (nint)begin);
 					// Grows the table when the used slots reach capacity minus one. With capacity
 					// 32 and 31 entries, 31 < 31 is false, so no growth happens yet; with 32
 					// entries it grows.
-					if (*__pexit_list_size - 1u < (uint)num2 >> 2)
+					if (*__pexit_list_size - 1u < (uint)usedBytes >> 2)
 					{
 						try
 						{
 							// First attempt: grow by the current byte size, capped at 2048 bytes.
 							// For example, 32 slots (128 bytes) become 256 bytes, and the capacity
 							// grows by min(32, 512) slots to 64.
-							uint num3 = *__pexit_list_size * 4u;
-							uint num4;
-							if (num3 < 2048u)
+							uint tableBytes = *__pexit_list_size * 4u;
+							uint growthBytes;
+							if (tableBytes < 2048u)
 							{
-								num4 = num3;
+								growthBytes = tableBytes;
 							}
 							else
 							{
-								num4 = 2048u;
+								growthBytes = 2048u;
 							}
-							IntPtr ptr3 = Marshal.ReAllocHGlobal(new IntPtr((void*)ptr), new IntPtr((int)(num3 + num4)));
+							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(tableBytes + growthBytes)));
 							// ReAllocHGlobal may move the block, so the end pointer is rebuilt
 							// from the new base plus the used byte count saved before the move.
-							ptr2 = (delegate*<void>*)((nint)ptr3.ToPointer() + num2);
-							ptr = (delegate*<void>*)ptr3.ToPointer();
-							uint num5 = *__pexit_list_size;
-							uint num6;
-							if (512u < num5)
+							end = (delegate*<void>*)((nint)grown.ToPointer() + usedBytes);
+							begin = (delegate*<void>*)grown.ToPointer();
+							uint capacity = *__pexit_list_size;
+							uint growthSlots;
+							if (512u < capacity)
 							{
-								num6 = 512u;
+								growthSlots = 512u;
 							}
 							else
 							{
-								num6 = num5;
+								growthSlots = capacity;
 							}
-							*__pexit_list_size = num5 + num6;
+							*__pexit_list_size = capacity + growthSlots;
 						}
 						catch (OutOfMemoryException)
 						{
 							// Fallback when the larger request fails: grow by just 4 slots, which
 							// are 16 bytes.
-							IntPtr ptr4 = Marshal.ReAllocHGlobal(new IntPtr((void*)ptr), new IntPtr((int)(*__pexit_list_size * 4u) + 16));
+							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u) + 16));
 							// Rebases the end pointer by the distance the block moved.
-							ptr2 = (delegate*<void>*)((nint)ptr4.ToPointer() - (nint)ptr + (nint)ptr2);
-							ptr = (delegate*<void>*)ptr4.ToPointer();
+							end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
+							begin = (delegate*<void>*)grown.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4u;
 						}
 					}
-					*ptr2 = func;
+					*end = func;
 					// Slots are 4-byte function pointers, which matches the 32-bit layout used
 					// throughout this module.
-					ptr2 = (delegate*<void>*)((nint)ptr2 + 4);
-					// A non-null result2 marks success. If an OutOfMemoryException escapes both
+					end = (delegate*<void>*)((nint)end + 4);
+					// A non-null added marks success. If an OutOfMemoryException escapes both
 					// growth attempts, it stays null and the method returns -1 with the table
 					// unchanged.
-					result2 = func;
-					*__ponexitbegin_e = (delegate*<void>*)EncodePointer((void*)ptr);
-					*__ponexitend_e = (delegate*<void>*)EncodePointer((void*)ptr2);
+					added = func;
+					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+					*__ponexitend_e = (delegate*<void>*)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -3611,7 +3538,7 @@ internal partial class Module1
 				TryLeaveExitLock();
 			}
 		}
-		if (result2 != null)
+		if (added != null)
 		{
 			result = 0;
 		}
@@ -3626,17 +3553,16 @@ internal partial class Module1
 	[SecurityCritical, DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool result = true;
-		int result2 = 0;
-		if (InitializeExitLock() == result)
+		int result = 0;
+		if (InitializeExitLock())
 		{
 			IntPtr ptr = Marshal.AllocHGlobal(128);
 			__onexitbegin_m = (delegate*<void>*)EncodePointer(ptr.ToPointer());
 			__onexitend_m = __onexitbegin_m;
 			__exit_list_size = 32u;
-			result2 = 1;
+			result = 1;
 		}
-		return result2;
+		return result;
 	}
 
 	/// <summary>
@@ -3647,8 +3573,7 @@ internal partial class Module1
 	[DebuggerStepThrough, SecurityCritical]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool result = true;
-		if (InitializeExitLock() == result)
+		if (InitializeExitLock())
 		{
 			IntPtr ptr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(ptr.ToPointer());
