@@ -455,13 +455,10 @@ internal partial class Module1
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 20);
 		if (GetCallModule((CallModuleRoot*)ptr) == null)
 		{
-			LyncPlugin.Calls.CallModule _new_ptr = new LyncPlugin.Calls.CallModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
-			ResetCallModule((msclr.CallModuleHolder*)ptr, _new_ptr);
-			LyncPlugin.Calls.CallModule.LyncCallStart callStart = new LyncPlugin.Calls.CallModule.LyncCallStart(GetListenerRef((ListenerRefRoot*)((nint)_this + 4)).onLyncCallStart);
+			ResetCallModule((msclr.CallModuleHolder*)ptr, new LyncPlugin.Calls.CallModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8))));
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 24);
-			ResetCallStartHandler((msclr.CallStartHolder*)ptr2, callStart);
-			LyncPlugin.Calls.CallModule.LyncCallStart t = GetCallStartHandler((CallStartRoot*)ptr2);
-			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted += t;
+			ResetCallStartHandler((msclr.CallStartHolder*)ptr2, new LyncPlugin.Calls.CallModule.LyncCallStart(GetListenerRef((ListenerRefRoot*)((nint)_this + 4)).onLyncCallStart));
+			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted += GetCallStartHandler((CallStartRoot*)ptr2);
 		}
 	}
 
@@ -475,8 +472,7 @@ internal partial class Module1
 		if (GetCallModule((CallModuleRoot*)ptr) != null)
 		{
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 24);
-			LyncPlugin.Calls.CallModule.LyncCallStart t = GetCallStartHandler((CallStartRoot*)ptr2);
-			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted -= t;
+			GetCallModule((CallModuleRoot*)ptr).LyncCallStarted -= GetCallStartHandler((CallStartRoot*)ptr2);
 			ResetCallStartHandler((msclr.CallStartHolder*)ptr2, null);
 			ResetCallModule((msclr.CallModuleHolder*)ptr, null);
 		}
@@ -642,29 +638,20 @@ internal partial class Module1
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 28);
 		if (GetContactsModule((ContactsModuleRoot*)ptr) == null)
 		{
-			LyncPlugin.Contacts.ContactsModule _new_ptr = new LyncPlugin.Contacts.ContactsModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
-			ResetContactsModule((msclr.ContactsModuleHolder*)ptr, _new_ptr);
+			ResetContactsModule((msclr.ContactsModuleHolder*)ptr, new LyncPlugin.Contacts.ContactsModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8))));
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 4);
-			LyncPlugin.Contacts.ContactsModule.ContactListReset contactListReset = new LyncPlugin.Contacts.ContactsModule.ContactListReset(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactListReset);
 			LyncWrapperPrivate* ptr3 = (LyncWrapperPrivate*)((nint)_this + 32);
-			ResetContactListResetHandler((msclr.ContactListResetHolder*)ptr3, contactListReset);
-			LyncPlugin.Contacts.ContactsModule.ContactListReset contactListReset2 = GetContactListResetHandler((ContactListResetRoot*)ptr3);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted += contactListReset2;
-			LyncPlugin.Contacts.ContactsModule.ContactAdd _new_ptr2 = new LyncPlugin.Contacts.ContactsModule.ContactAdd(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactAdded);
+			ResetContactListResetHandler((msclr.ContactListResetHolder*)ptr3, new LyncPlugin.Contacts.ContactsModule.ContactListReset(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactListReset));
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted += GetContactListResetHandler((ContactListResetRoot*)ptr3);
 			LyncWrapperPrivate* ptr4 = (LyncWrapperPrivate*)((nint)_this + 36);
-			ResetContactAddHandler((msclr.ContactAddHolder*)ptr4, _new_ptr2);
-			LyncPlugin.Contacts.ContactsModule.ContactAdd contactAdd = GetContactAddHandler((ContactAddRoot*)ptr4);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded += contactAdd;
-			LyncPlugin.Contacts.ContactsModule.ContactUpdate _new_ptr3 = new LyncPlugin.Contacts.ContactsModule.ContactUpdate(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactUpdated);
+			ResetContactAddHandler((msclr.ContactAddHolder*)ptr4, new LyncPlugin.Contacts.ContactsModule.ContactAdd(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactAdded));
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded += GetContactAddHandler((ContactAddRoot*)ptr4);
 			LyncWrapperPrivate* ptr5 = (LyncWrapperPrivate*)((nint)_this + 40);
-			ResetContactUpdateHandler((msclr.ContactUpdateHolder*)ptr5, _new_ptr3);
-			LyncPlugin.Contacts.ContactsModule.ContactUpdate contactUpdate = GetContactUpdateHandler((ContactUpdateRoot*)ptr5);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated += contactUpdate;
-			LyncPlugin.Contacts.ContactsModule.ContactDelete _new_ptr4 = new LyncPlugin.Contacts.ContactsModule.ContactDelete(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactDeleted);
+			ResetContactUpdateHandler((msclr.ContactUpdateHolder*)ptr5, new LyncPlugin.Contacts.ContactsModule.ContactUpdate(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactUpdated));
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated += GetContactUpdateHandler((ContactUpdateRoot*)ptr5);
 			LyncWrapperPrivate* ptr6 = (LyncWrapperPrivate*)((nint)_this + 44);
-			ResetContactDeleteHandler((msclr.ContactDeleteHolder*)ptr6, _new_ptr4);
-			LyncPlugin.Contacts.ContactsModule.ContactDelete contactDelete = GetContactDeleteHandler((ContactDeleteRoot*)ptr6);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted += contactDelete;
+			ResetContactDeleteHandler((msclr.ContactDeleteHolder*)ptr6, new LyncPlugin.Contacts.ContactsModule.ContactDelete(GetListenerRef((ListenerRefRoot*)ptr2).onLyncContactDeleted));
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted += GetContactDeleteHandler((ContactDeleteRoot*)ptr6);
 		}
 	}
 
@@ -678,20 +665,16 @@ internal partial class Module1
 		if (GetContactsModule((ContactsModuleRoot*)ptr) != null)
 		{
 			LyncWrapperPrivate* ptr2 = (LyncWrapperPrivate*)((nint)_this + 32);
-			LyncPlugin.Contacts.ContactsModule.ContactListReset t = GetContactListResetHandler((ContactListResetRoot*)ptr2);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted -= t;
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactListReseted -= GetContactListResetHandler((ContactListResetRoot*)ptr2);
 			ResetContactListResetHandler((msclr.ContactListResetHolder*)ptr2, null);
 			LyncWrapperPrivate* ptr3 = (LyncWrapperPrivate*)((nint)_this + 36);
-			LyncPlugin.Contacts.ContactsModule.ContactAdd t2 = GetContactAddHandler((ContactAddRoot*)ptr3);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded -= t2;
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactAdded -= GetContactAddHandler((ContactAddRoot*)ptr3);
 			ResetContactAddHandler((msclr.ContactAddHolder*)ptr3, null);
 			LyncWrapperPrivate* ptr4 = (LyncWrapperPrivate*)((nint)_this + 40);
-			LyncPlugin.Contacts.ContactsModule.ContactUpdate t3 = GetContactUpdateHandler((ContactUpdateRoot*)ptr4);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated -= t3;
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactUpdated -= GetContactUpdateHandler((ContactUpdateRoot*)ptr4);
 			ResetContactUpdateHandler((msclr.ContactUpdateHolder*)ptr4, null);
 			LyncWrapperPrivate* ptr5 = (LyncWrapperPrivate*)((nint)_this + 44);
-			LyncPlugin.Contacts.ContactsModule.ContactDelete t4 = GetContactDeleteHandler((ContactDeleteRoot*)ptr5);
-			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted -= t4;
+			GetContactsModule((ContactsModuleRoot*)ptr).ContactDeleted -= GetContactDeleteHandler((ContactDeleteRoot*)ptr5);
 			ResetContactDeleteHandler((msclr.ContactDeleteHolder*)ptr5, null);
 			ResetContactsModule((msclr.ContactsModuleHolder*)ptr, null);
 		}
@@ -706,8 +689,7 @@ internal partial class Module1
 		LyncWrapperPrivate* ptr = (LyncWrapperPrivate*)((nint)_this + 48);
 		if (GetPresenceModule((PresenceModuleRoot*)ptr) == null)
 		{
-			LyncPlugin.Presence.PresenceModule _new_ptr = new LyncPlugin.Presence.PresenceModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8)));
-			ResetPresenceModule((msclr.PresenceModuleHolder*)ptr, _new_ptr);
+			ResetPresenceModule((msclr.PresenceModuleHolder*)ptr, new LyncPlugin.Presence.PresenceModule(GetLyncInstance((LyncInstanceRoot*)((nint)_this + 8))));
 		}
 	}
 
