@@ -133,7 +133,7 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	// The delegate holders are assigned as the Reset methods beside them do it: the handle is
+	// The delegate holders are reset as Module1 resets its module holders: the handle is
 	// retargeted only when the delegate changes. A delegate owns nothing to dispose.
 
 	internal unsafe static void ResetCallStartHandler(msclr.CallStartHolder* holder, LyncPlugin.Calls.CallModule.LyncCallStart _new_ptr)
